@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Panel with no behaviour of its own.
+/// </summary>
+public class Panel_Init : MonoBehaviour
+{
+    public Panel_Init()
+    {
+    }
+
+    void Start()
+    {
+    }
+}
