@@ -1,5 +1,4 @@
 using System;
-using Palmgolf.Include.nAPI;
 using UnityEngine;
 
 public class AppManager : Singleton<AppManager>
@@ -73,23 +72,23 @@ public class AppManager : Singleton<AppManager>
 
             if (!data.IsValid_ChannelID())
             {
-                AppClose((int)ErrorCode.NotAllowedChannel);
+                AppClose((int)ErrorCode.IntentError_NoChannel);
             }
             else if (!data.IsValid_GameID())
             {
-                AppClose((int)ErrorCode.NotAllowedGame);
+                AppClose((int)ErrorCode.IntentError_NoGameID);
             }
             else if (!data.IsValid_GraphicType())
             {
-                AppClose((int)ErrorCode.NotAllowedGraphicType);
+                AppClose((int)ErrorCode.IntentError_NoGraphicsType);
             }
             else if (!data.IsValid_ReplayType())
             {
-                AppClose((int)ErrorCode.NotAllowedReplayType);
+                AppClose((int)ErrorCode.IntentError_NoReplayID);
             }
             else if (!data.IsValid_Round())
             {
-                AppClose((int)ErrorCode.NotAllowedRound);
+                AppClose((int)ErrorCode.IntentError_NoRoundID);
             }
             else
             {

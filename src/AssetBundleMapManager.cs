@@ -2,16 +2,15 @@ using BestHTTP;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Palmgolf.Include.nAPI;
 using UnityEngine;
-using UnityEngine.Networking;
 
 public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
 {
     bool _loaded_base;
     Uri[] BaseURIs = new Uri[] { };
 
-    string base_url = "http://203.0.113.20/palmgolfdata/lanberix/terrain/Android/";
+    static string data_server => Environment.GetEnvironmentVariable("DATA_SERVER") ?? "http://203.0.113.20/palmgolfdata/";
+    string base_url => data_server + "lanberix/terrain/Android/";
     List<AssetBundle> _list_base_assets = new List<AssetBundle>();
     Dictionary<string, AssetBundle> _3dmap_bundle = new Dictionary<string, AssetBundle>();
     Dictionary<string, AssetBundle> _2dmap_bundle = new Dictionary<string, AssetBundle>();
@@ -302,7 +301,7 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
         bool retry = false;
         bool done = false;
         Texture2D texture = null;
-        string url = string.Format("http://203.0.113.20/palmgolfdata/lanberix/map/{0}/{1}.jpg", courseID, holeID);
+        string url = string.Format(data_server + "lanberix/map/{0}/{1}.jpg", courseID, holeID);
         HTTPRequest req = new HTTPRequest(new System.Uri(url), ((request, response) =>
          {
              if (response.IsFromCache) { }

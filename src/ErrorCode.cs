@@ -1,6 +1,6 @@
 /// <summary>
 /// Codes are grouped by range: 0 and 1 are normal exits, 100 is unknown, 10000s intent, 20000
-/// connectivity, 30000s TALRETO, 40000s PALM.
+/// connectivity, 30000s CNPS, 40000s PALM.
 /// </summary>
 public enum ErrorCode
 {
@@ -26,30 +26,32 @@ public enum ErrorCode
     IntentError_NoGraphicsType = 10003,
     /// <summary>증강현실 3D종료 채널정보없음</summary>
     IntentError_NoChannel = 10004,
+    /// <summary>증강현실 3D종료 부모 데이터 오류</summary>
+    ParentDataIsInvalid = 10005,
 
     /// <summary>증강현실 3D종료 인터넷연결이안됨</summary>
     NotReachable = 20000,
 
     // ============================================
-    // TALRETO 코드
+    // CNPS 코드
     // ============================================
     /// <summary>게임 데이터없 (채널 까지 있는데 안쪽에 게임 데이터가 없음)</summary>
-    TALRETO_NoChannelData = 30001,
+    CNPS_NoChannelData = 30001,
     /// <summary>게임 데이터없</summary>
-    TALRETO_NoGameData = 30002,
+    CNPS_NoGameData = 30002,
     /// <summary>홀데이터없음</summary>
-    TALRETO_NoHoleData = 30003,
+    CNPS_NoHoleData = 30003,
     /// <summary>플레이어 데이터없음</summary>
-    TALRETO_NoPlayerData = 30004,
+    CNPS_NoPlayerData = 30004,
     /// <summary>샷 데이터없음</summary>
-    TALRETO_NoShotData = 30005,
+    CNPS_NoShotData = 30005,
     /// <summary>라운드 데이터 없음</summary>
-    TALRETO_NoRoundData = 30006,
+    CNPS_NoRoundData = 30006,
     /// <summary>유효하지 않은 채널 데이터</summary>
-    TALRETO_InvalidChannelData = 30007,
+    CNPS_InvalidChannelData = 30007,
 
     /// <summary>
-    /// Like the TALRETO group, PALM codes start at 40001.
+    /// Like the CNPS group, PALM codes start at 40001.
     /// </summary>
     PALM_No2DMap = 40001,
     PALM_NoHoleData = 40002,

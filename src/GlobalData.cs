@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 
 
@@ -132,7 +131,7 @@ public class DBCNPSChannel
     }
 }
 
-public class DBAlvoLorHoleData
+public class DBPalmGolfHoleData
 {
     public int id_hole_data;
     public int id_course_data;
@@ -242,7 +241,7 @@ public class DBAlvoLorHoleData
     }
 }
 
-public class DBAlvoLorCourseData
+public class DBPalmGolfCourseData
 {
     public string game_id;
     public int id_cc_data;
@@ -264,16 +263,16 @@ public class GlobalData : Singleton<GlobalData>
 {
     internal CustomIntentData _intent_data;
     internal float _last_interaction;
-    private Dictionary<string, List<DBAlvoLorCourseData>> _palm_course_data = new Dictionary<string, List<DBAlvoLorCourseData>>();
-    private Dictionary<int, List<DBAlvoLorHoleData>> _palm_hole_data = new Dictionary<int, List<DBAlvoLorHoleData>>();
+    private Dictionary<string, List<DBPalmGolfCourseData>> _palm_course_data = new Dictionary<string, List<DBPalmGolfCourseData>>();
+    private Dictionary<int, List<DBPalmGolfHoleData>> _palm_hole_data = new Dictionary<int, List<DBPalmGolfHoleData>>();
     private Dictionary<int, GameObject> _palm_map = new Dictionary<int, GameObject>();
     private Dictionary<int, Material> _palm_mat_skybox = new Dictionary<int, Material>();
     private Dictionary<string, Dictionary<int, Texture2D>> _palm_map_texture = new Dictionary<string, Dictionary<int, Texture2D>>();
     private List<DBCNPSChannel> _talreto_channels = new List<DBCNPSChannel>();
-    internal DBCNPSChannel _talreto_selected_channel;
+    internal DBCNPSChannel _cnps_selected_channel;
     private Dictionary<string, List<DBCNPSPlayer>> _talreto_all_playerList = new Dictionary<string, List<DBCNPSPlayer>>();
     internal Dictionary<string, List<DBCNPSHole>> _talreto_hole = new Dictionary<string, List<DBCNPSHole>>();
-    internal Dictionary<string, Dictionary<string, Dictionary<int, Dictionary<int, DBCNPSShot[]>>>> _talreto_shots = new Dictionary<string, Dictionary<string, Dictionary<int, Dictionary<int, DBCNPSShot[]>>>>();
+    internal Dictionary<string, Dictionary<string, Dictionary<int, Dictionary<int, DBCNPSShot[]>>>> _cnps_shots = new Dictionary<string, Dictionary<string, Dictionary<int, Dictionary<int, DBCNPSShot[]>>>>();
     internal TargetController _target_controller;
     internal string _current_player_id;
     internal int _current_hole_no;
@@ -330,10 +329,10 @@ public class GlobalData : Singleton<GlobalData>
         _palm_map.Clear();
         _palm_mat_skybox.Clear();
         _palm_map_texture.Clear();
-        _talreto_selected_channel = null;
+        _cnps_selected_channel = null;
         _talreto_all_playerList.Clear();
         _talreto_hole.Clear();
-        _talreto_shots.Clear();
+        _cnps_shots.Clear();
         // Reset to empty rather than null so GetCurrentShots and GetCurrentPlayerId fall through
         // to their "no player" paths.
         _current_player_id = string.Empty;
@@ -413,7 +412,7 @@ public class GlobalData : Singleton<GlobalData>
         }
     }
 
-    internal DBAlvoLorHoleData GetCurrentPalmHoleData()
+    internal DBPalmGolfHoleData GetCurrentPalmHoleData()
     {
         // A null course result (no course data for the game) throws on id_course_data here.
         // Callers need course data loaded first.
@@ -442,9 +441,9 @@ public class GlobalData : Singleton<GlobalData>
     {
         // Each player id may be null. GetPlayerShots returns an empty array for null, so a channel
         // with fewer than three players still counts. A null selected channel throws.
-        var cnt = GetPlayerShots(_talreto_selected_channel.player_id1).Length
-            + GetPlayerShots(_talreto_selected_channel.player_id2).Length
-            + GetPlayerShots(_talreto_selected_channel.player_id3).Length;
+        var cnt = GetPlayerShots(_cnps_selected_channel.player_id1).Length
+            + GetPlayerShots(_cnps_selected_channel.player_id2).Length
+            + GetPlayerShots(_cnps_selected_channel.player_id3).Length;
         return !(cnt == 0);
     }
 
@@ -453,19 +452,19 @@ public class GlobalData : Singleton<GlobalData>
         // When the player already exists but the game or round key is missing, nothing is stored
         // and the shots are silently dropped. Only a brand-new player builds the full
         // game/round/hole chain.
-        if (this._talreto_shots.ContainsKey(player_id))
+        if (this._cnps_shots.ContainsKey(player_id))
         {
-            if (this._talreto_shots[player_id].ContainsKey(game_id) && this._talreto_shots[player_id][game_id].ContainsKey(round))
+            if (this._cnps_shots[player_id].ContainsKey(game_id) && this._cnps_shots[player_id][game_id].ContainsKey(round))
             {
-                if (this._talreto_shots[player_id][game_id][round].ContainsKey(hole_no))
+                if (this._cnps_shots[player_id][game_id][round].ContainsKey(hole_no))
                 {
                     // A later fetch for the same hole replaces the earlier array rather than
                     // merging it.
-                    this._talreto_shots[player_id][game_id][round][hole_no] = ret;
+                    this._cnps_shots[player_id][game_id][round][hole_no] = ret;
                 }
                 else
                 {
-                    this._talreto_shots[player_id][game_id][round].Add(hole_no, ret);
+                    this._cnps_shots[player_id][game_id][round].Add(hole_no, ret);
                 }
             }
         }
@@ -477,7 +476,7 @@ public class GlobalData : Singleton<GlobalData>
             round2.Add(round, shots);
             var game = new Dictionary<string, Dictionary<int, Dictionary<int, DBCNPSShot[]>>>();
             game.Add(game_id, round2);
-            this._talreto_shots.Add(player_id, game);
+            this._cnps_shots.Add(player_id, game);
         }
     }
 
@@ -513,7 +512,7 @@ public class GlobalData : Singleton<GlobalData>
     {
         var player_id = this._current_player_id;
         // Throws if no channel is selected. The empty-id checks below only run after this read.
-        var game_id = this._talreto_selected_channel.game_id;
+        var game_id = this._cnps_selected_channel.game_id;
         var round = this._current_round_no;
         var hole_no = this._current_hole_no;
 
@@ -527,9 +526,9 @@ public class GlobalData : Singleton<GlobalData>
             return new DBCNPSShot[0];
         }
 
-        if (this._talreto_shots.ContainsKey(player_id) && this._talreto_shots[player_id].ContainsKey(game_id) && this._talreto_shots[player_id][game_id].ContainsKey(round) && this._talreto_shots[player_id][game_id][round].ContainsKey(hole_no))
+        if (this._cnps_shots.ContainsKey(player_id) && this._cnps_shots[player_id].ContainsKey(game_id) && this._cnps_shots[player_id][game_id].ContainsKey(round) && this._cnps_shots[player_id][game_id][round].ContainsKey(hole_no))
         {
-            return this._talreto_shots[player_id][game_id][round][hole_no];
+            return this._cnps_shots[player_id][game_id][round][hole_no];
         }
 
         return new DBCNPSShot[0];
@@ -539,13 +538,13 @@ public class GlobalData : Singleton<GlobalData>
     {
         if (player_id != null)
         {
-            var game_id = this._talreto_selected_channel.game_id;
+            var game_id = this._cnps_selected_channel.game_id;
             var round = this._current_round_no;
             var hole_no = this._current_hole_no;
 
-            if (this._talreto_shots.ContainsKey(player_id) && this._talreto_shots[player_id].ContainsKey(game_id) && this._talreto_shots[player_id][game_id].ContainsKey(round) && this._talreto_shots[player_id][game_id][round].ContainsKey(hole_no))
+            if (this._cnps_shots.ContainsKey(player_id) && this._cnps_shots[player_id].ContainsKey(game_id) && this._cnps_shots[player_id][game_id].ContainsKey(round) && this._cnps_shots[player_id][game_id][round].ContainsKey(hole_no))
             {
-                return this._talreto_shots[player_id][game_id][round][hole_no];
+                return this._cnps_shots[player_id][game_id][round][hole_no];
             }
         }
 
@@ -557,19 +556,19 @@ public class GlobalData : Singleton<GlobalData>
         List<DBCNPSShot> ret = new List<DBCNPSShot>();
         if (player_id != null)
         {
-            var game_id = this._talreto_selected_channel.game_id;
+            var game_id = this._cnps_selected_channel.game_id;
             var round = this._current_round_no;
 
-            if (this._talreto_shots.ContainsKey(player_id) && this._talreto_shots[player_id].ContainsKey(game_id) && this._talreto_shots[player_id][game_id].ContainsKey(round))
+            if (this._cnps_shots.ContainsKey(player_id) && this._cnps_shots[player_id].ContainsKey(game_id) && this._cnps_shots[player_id][game_id].ContainsKey(round))
             {
                 // Only holes 1-18 are gathered, in hole order. Shots stored under other hole
                 // numbers are ignored.
                 for (int i = 1; i <= 18; i++)
                 {
                     var hole_no = i;
-                    if (this._talreto_shots[player_id][game_id][round].ContainsKey(hole_no))
+                    if (this._cnps_shots[player_id][game_id][round].ContainsKey(hole_no))
                     {
-                        ret.AddRange(this._talreto_shots[player_id][game_id][round][hole_no]);
+                        ret.AddRange(this._cnps_shots[player_id][game_id][round][hole_no]);
                     }
                 }
             }
@@ -602,10 +601,10 @@ public class GlobalData : Singleton<GlobalData>
 
     internal DBCNPSShot[] GetShots(string player_id, string game_id, int round, int hole_no)
     {
-        if (_talreto_shots.ContainsKey(player_id) && _talreto_shots[player_id].ContainsKey(game_id)
-            && _talreto_shots[player_id][game_id].ContainsKey(round) && _talreto_shots[player_id][game_id][round].ContainsKey(hole_no))
+        if (_cnps_shots.ContainsKey(player_id) && _cnps_shots[player_id].ContainsKey(game_id)
+            && _cnps_shots[player_id][game_id].ContainsKey(round) && _cnps_shots[player_id][game_id][round].ContainsKey(hole_no))
         {
-            return _talreto_shots[player_id][game_id][round][hole_no];
+            return _cnps_shots[player_id][game_id][round][hole_no];
         }
 
         return new DBCNPSShot[0];
@@ -630,7 +629,7 @@ public class GlobalData : Singleton<GlobalData>
         _palm_mat_skybox.Add(cc_id, mat_skybox);
     }
 
-    internal void AddTALRETOHole(string game_id, string round, DBCNPSHole data)
+    internal void AddCNPSHole(string game_id, string round, DBCNPSHole data)
     {
         // Holes are keyed by "game_round", e.g. game "G1" round 2 gives "G1_2". The round must be
         // passed in the same string form used by the readers (an int's ToString()).
@@ -649,7 +648,7 @@ public class GlobalData : Singleton<GlobalData>
         }
     }
 
-    internal DBAlvoLorHoleData GetPalmHoleData(int id_course_data, int hole_no)
+    internal DBPalmGolfHoleData GetPalmHoleData(int id_course_data, int hole_no)
     {
         if (_palm_hole_data.ContainsKey(id_course_data))
         {
@@ -682,11 +681,11 @@ public class GlobalData : Singleton<GlobalData>
         return null;
     }
 
-    internal void AddPalmHoleData(int course_id, DBAlvoLorHoleData[] ret)
+    internal void AddPalmHoleData(int course_id, DBPalmGolfHoleData[] ret)
     {
         if (!_palm_hole_data.ContainsKey(course_id))
         {
-            _palm_hole_data.Add(course_id, new List<DBAlvoLorHoleData>());
+            _palm_hole_data.Add(course_id, new List<DBPalmGolfHoleData>());
         }
 
         // Appends without de-duplication. Adding the same course twice makes later SingleOrDefault
@@ -694,7 +693,7 @@ public class GlobalData : Singleton<GlobalData>
         _palm_hole_data[course_id].AddRange(ret);
     }
 
-    internal DBAlvoLorHoleData[] GetPalmHoleData(int id_course_data)
+    internal DBPalmGolfHoleData[] GetPalmHoleData(int id_course_data)
     {
         if (_palm_hole_data.ContainsKey(id_course_data))
         {
@@ -703,15 +702,15 @@ public class GlobalData : Singleton<GlobalData>
             return _palm_hole_data[id_course_data].Where(x => x.id_course_data == id_course_data).ToArray();
         }
 
-        return new DBAlvoLorHoleData[0];
+        return new DBPalmGolfHoleData[0];
     }
 
     internal string[] GetCurrentPlayerIDs()
     {
-        return new string[] { _talreto_selected_channel.player_id1, _talreto_selected_channel.player_id2, _talreto_selected_channel.player_id3 };
+        return new string[] { _cnps_selected_channel.player_id1, _cnps_selected_channel.player_id2, _cnps_selected_channel.player_id3 };
     }
 
-    internal bool HasTALRETOHole(string game_id, string round)
+    internal bool HasCNPSHole(string game_id, string round)
     {
         var round_game_id = game_id + "_" + round;
         if (_talreto_hole.ContainsKey(round_game_id))
@@ -724,20 +723,20 @@ public class GlobalData : Singleton<GlobalData>
 
     internal int GetCurrentPlayerNo()
     {
-        if (_talreto_selected_channel != null)
+        if (_cnps_selected_channel != null)
         {
             var playerNo = -1;
             // Returns a 0-based slot (0-2), while GetPlayerNo returns 1-based (1-3) with 0 for
             // "not found". The two must not be mixed.
-            if (_talreto_selected_channel.player_id1 == _current_player_id)
+            if (_cnps_selected_channel.player_id1 == _current_player_id)
             {
                 playerNo = 0;
             }
-            else if (_talreto_selected_channel.player_id2 == _current_player_id)
+            else if (_cnps_selected_channel.player_id2 == _current_player_id)
             {
                 playerNo = 1;
             }
-            else if (_talreto_selected_channel.player_id3 == _current_player_id)
+            else if (_cnps_selected_channel.player_id3 == _current_player_id)
             {
                 playerNo = 2;
             }
@@ -758,19 +757,19 @@ public class GlobalData : Singleton<GlobalData>
             return _current_player_id;
         }
 
-        if (_talreto_selected_channel != null)
+        if (_cnps_selected_channel != null)
         {
-            if (!string.IsNullOrEmpty(_talreto_selected_channel.player_id1))
+            if (!string.IsNullOrEmpty(_cnps_selected_channel.player_id1))
             {
-                return _talreto_selected_channel.player_id1;
+                return _cnps_selected_channel.player_id1;
             }
-            else if (!string.IsNullOrEmpty(_talreto_selected_channel.player_id2))
+            else if (!string.IsNullOrEmpty(_cnps_selected_channel.player_id2))
             {
-                return _talreto_selected_channel.player_id2;
+                return _cnps_selected_channel.player_id2;
             }
-            else if (!string.IsNullOrEmpty(_talreto_selected_channel.player_id3))
+            else if (!string.IsNullOrEmpty(_cnps_selected_channel.player_id3))
             {
-                return _talreto_selected_channel.player_id3;
+                return _cnps_selected_channel.player_id3;
             }
         }
 
@@ -779,7 +778,7 @@ public class GlobalData : Singleton<GlobalData>
     }
 
 
-    internal void AddTALRETOPlayers(string game_id, List<DBCNPSPlayer> list)
+    internal void AddCNPSPlayers(string game_id, List<DBCNPSPlayer> list)
     {
         if (!_talreto_all_playerList.ContainsKey(game_id))
         {
@@ -790,12 +789,12 @@ public class GlobalData : Singleton<GlobalData>
         _talreto_all_playerList[game_id] = list;
     }
 
-    internal List<DBCNPSPlayer> GetCurrentTALRETOPlayers()
+    internal List<DBCNPSPlayer> GetCurrentCNPSPlayers()
     {
-        return GetTALRETOPlayers(_intent_data.game_id);
+        return GetCNPSPlayers(_intent_data.game_id);
     }
 
-    internal List<DBCNPSPlayer> GetTALRETOPlayers(string game_id)
+    internal List<DBCNPSPlayer> GetCNPSPlayers(string game_id)
     {
         if (!_talreto_all_playerList.ContainsKey(game_id))
         {
@@ -822,7 +821,7 @@ public class GlobalData : Singleton<GlobalData>
         return null;
     }
 
-    internal DBCNPSHole GetCurrentTALRETOHoles()
+    internal DBCNPSHole GetCurrentCNPSHoles()
     {
         return GetTALRETOHoleData(_intent_data.game_id, _current_round_no.ToString(), _current_hole_no);
     }
@@ -848,7 +847,7 @@ public class GlobalData : Singleton<GlobalData>
         _last_shot = null;
     }
 
-    internal int GetTALRETOHoleCount()
+    internal int GetCNPSHoleCount()
     {
         var ret = 0;
         foreach (var item in _talreto_hole)
@@ -858,12 +857,12 @@ public class GlobalData : Singleton<GlobalData>
         return ret;
     }
 
-    internal DBCNPSPlayer GetTALRETOPlayerData(string player_id)
+    internal DBCNPSPlayer GetCNPSPlayerData(string player_id)
     {
         if (!string.IsNullOrEmpty(player_id) && _talreto_all_playerList.ContainsKey(_intent_data.game_id))
         {
             var list = _talreto_all_playerList[_intent_data.game_id];
-            // Throws if the stored list is null, which AddTALRETOPlayers allows.
+            // Throws if the stored list is null, which AddCNPSPlayers allows.
             foreach (var player in list)
             {
                 if (player.player_id == player_id)
@@ -881,17 +880,17 @@ public class GlobalData : Singleton<GlobalData>
         return _palm_course_data.ContainsKey(game_id);
     }
 
-    internal void AddPalmCourseData(string game_id, DBAlvoLorCourseData[] ret)
+    internal void AddPalmCourseData(string game_id, DBPalmGolfCourseData[] ret)
     {
         if (_palm_course_data.ContainsKey(game_id))
         {
             return;
         }
 
-        _palm_course_data.Add(game_id, new List<DBAlvoLorCourseData>(ret));
+        _palm_course_data.Add(game_id, new List<DBPalmGolfCourseData>(ret));
     }
 
-    internal List<DBAlvoLorCourseData> GetPalmCourseData(string game_id)
+    internal List<DBPalmGolfCourseData> GetPalmCourseData(string game_id)
     {
         if (_palm_course_data.ContainsKey(game_id))
         {
@@ -900,7 +899,7 @@ public class GlobalData : Singleton<GlobalData>
         return null;
     }
 
-    internal DBAlvoLorCourseData GetCurrentPalmCourseData()
+    internal DBPalmGolfCourseData GetCurrentPalmCourseData()
     {
         if (_palm_course_data.ContainsKey(_intent_data.game_id))
         {
@@ -914,15 +913,15 @@ public class GlobalData : Singleton<GlobalData>
 
     internal int GetPlayerNo(string player_id)
     {
-        if (_talreto_selected_channel.player_id1 == player_id)
+        if (_cnps_selected_channel.player_id1 == player_id)
         {
             return 1;
         }
-        if (_talreto_selected_channel.player_id2 == player_id)
+        if (_cnps_selected_channel.player_id2 == player_id)
         {
             return 2;
         }
-        if (_talreto_selected_channel.player_id3 == player_id)
+        if (_cnps_selected_channel.player_id3 == player_id)
         {
             return 3;
         }
@@ -932,14 +931,14 @@ public class GlobalData : Singleton<GlobalData>
     internal int GetShotCount()
     {
         // Counts players that have shots, not shots.
-        return _talreto_shots.Count;
+        return _cnps_shots.Count;
     }
 
     internal string GetNextJo()
     {
         var ret = string.Empty;
-        var curJo = _talreto_selected_channel.jo;
-        var jos = _talreto_channels.Where(x => x.ch_code == _talreto_selected_channel.ch_code).ToArray();
+        var curJo = _cnps_selected_channel.jo;
+        var jos = _talreto_channels.Where(x => x.ch_code == _cnps_selected_channel.ch_code).ToArray();
         for (int i = 0; i < jos.Length; i++)
         {
             if (curJo == jos[i].jo)

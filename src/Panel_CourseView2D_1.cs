@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Vectrosity;
@@ -149,7 +148,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
     protected Dictionary<string, List<GameObject>> _mapPlayerShotBalls = new Dictionary<string, List<GameObject>>();
 
     public float _scale_ratio { get; private set; }
-    DBAlvoLorHoleData _palm_hole_data;
+    DBPalmGolfHoleData _palm_hole_data;
     DBCNPSHole _talreto_hole_data;
 
     private Dictionary<GameObject, List<Vector2>> _dicPoints = new Dictionary<GameObject, List<Vector2>>();
@@ -335,7 +334,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         }
 
         // 코스 선명
-        DBAlvoLorCourseData curr_palm_course = GlobalData.Instance.GetCurrentPalmCourseData();
+        DBPalmGolfCourseData curr_palm_course = GlobalData.Instance.GetCurrentPalmCourseData();
 
         // 코스 마커 설정
         _rawimage.gameObject.SetActive(true);
@@ -403,7 +402,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         float ih = _rawimage.mainTexture.height;
 
         _palm_hole_data = GlobalData.Instance.GetCurrentPalmHoleData();
-        _talreto_hole_data = GlobalData.Instance.GetCurrentTALRETOHoles();
+        _talreto_hole_data = GlobalData.Instance.GetCurrentCNPSHoles();
 
         var standard = _palm_hole_data.GetStandardTM();
         var tee = _talreto_hole_data.GetTeeTM();
@@ -411,11 +410,11 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         var ip1 = _palm_hole_data.GetIP1TM();
         var ip2 = _palm_hole_data.GetIP2TM();
 
-        _tee.localPosition = AlvoLorMath.TmToPosition2(tee.x, tee.y, standard.x, standard.y, iw, ih);
-        _hole.localPosition = AlvoLorMath.TmToPosition2(hole.x, hole.y, standard.x, standard.y, iw, ih);
+        _tee.localPosition = PalmGolfMath.TmToPosition2(tee.x, tee.y, standard.x, standard.y, iw, ih);
+        _hole.localPosition = PalmGolfMath.TmToPosition2(hole.x, hole.y, standard.x, standard.y, iw, ih);
         _ball.localPosition = _tee.localPosition;
-        _ips[0].localPosition = AlvoLorMath.TmToPosition2(ip1.x, ip1.y, standard.x, standard.y, iw, ih);
-        _ips[1].localPosition = AlvoLorMath.TmToPosition2(ip2.x, ip2.y, standard.x, standard.y, iw, ih);
+        _ips[0].localPosition = PalmGolfMath.TmToPosition2(ip1.x, ip1.y, standard.x, standard.y, iw, ih);
+        _ips[1].localPosition = PalmGolfMath.TmToPosition2(ip2.x, ip2.y, standard.x, standard.y, iw, ih);
 
         // Shifting the image by minus the tee-pin midpoint puts the middle of the hole at the
         // parent's origin, which the rotation below then pivots around.
@@ -467,11 +466,11 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
     private void UpdateFlyDistanceText(Vector2 tm1, Vector2 tm2)
     {
-        _distance_fly.text = AlvoLorMath.GetDistanceString(tm1, tm2, 0);
+        _distance_fly.text = PalmGolfMath.GetDistanceString(tm1, tm2, 0);
     }
     private void UpdateRemainDistanceText(Vector2 tm1, Vector2 tm2)
     {
-        _distance_remain.text = AlvoLorMath.GetDistanceString(tm1, tm2, 0);
+        _distance_remain.text = PalmGolfMath.GetDistanceString(tm1, tm2, 0);
     }
 
     /// <summary>
@@ -488,7 +487,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             curr_hole_no -= 9;
 
         _palm_hole_data = GlobalData.Instance.GetCurrentPalmHoleData();
-        _talreto_hole_data = GlobalData.Instance.GetCurrentTALRETOHoles();
+        _talreto_hole_data = GlobalData.Instance.GetCurrentCNPSHoles();
 
         Vector2 standard = _palm_hole_data.GetStandardTM();
 
@@ -516,8 +515,8 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             var shot_start_tm = Utils.LatLngToTM(shots[ii - 1].shot_lat_end, shots[ii - 1].shot_lan_end);
             var shot_end_tm = Utils.LatLngToTM(shots[ii].shot_lat_end, shots[ii].shot_lan_end);
 
-            var shot_start_pos = AlvoLorMath.TmToPosition2(shot_start_tm[0], shot_start_tm[1], standard.x, standard.y, iw, ih);
-            var shot_end_pos = AlvoLorMath.TmToPosition2(shot_end_tm[0], shot_end_tm[1], standard.x, standard.y, iw, ih);
+            var shot_start_pos = PalmGolfMath.TmToPosition2(shot_start_tm[0], shot_start_tm[1], standard.x, standard.y, iw, ih);
+            var shot_end_pos = PalmGolfMath.TmToPosition2(shot_end_tm[0], shot_end_tm[1], standard.x, standard.y, iw, ih);
             var line_pos = new List<Vector2>();
             line_pos.Add(shot_start_pos);
             line_pos.Add(shot_end_pos);
@@ -759,7 +758,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             float playTime = GlobalSettings.LineAnimitionTimePerLine / pointList.Count;
 
             var posFirst = lineRenderer.Points.First();
-            var tmFirst = AlvoLorMath.Position2ToTm(posFirst.x, posFirst.y, tm_std.x, tm_std.y, width, height);
+            var tmFirst = PalmGolfMath.Position2ToTm(posFirst.x, posFirst.y, tm_std.x, tm_std.y, width, height);
 
             // Drawing starts from two points because a line renderer needs at least a segment. The
             // last point of pointList is never shown as a prefix, so the final frame shows Count -
@@ -768,7 +767,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             {
                 lineRenderer.Points = pointList.Take(index).ToArray();
                 var pos = lineRenderer.Points.Last();
-                var tm = AlvoLorMath.Position2ToTm(pos.x, pos.y, tm_std.x, tm_std.y, width, height);
+                var tm = PalmGolfMath.Position2ToTm(pos.x, pos.y, tm_std.x, tm_std.y, width, height);
 
                 UpdateFlyDistanceText(tm, tmFirst);
                 UpdateRemainDistanceText(tm, tm_flag);
@@ -919,7 +918,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
                     if (_ui_players_name.Count > index)
                     {
-                        var player_data = GlobalData.Instance.GetTALRETOPlayerData(player_lines.Key);
+                        var player_data = GlobalData.Instance.GetCNPSPlayerData(player_lines.Key);
 
                         var uiplayer_name = _ui_players_name[index].GetComponent<UIPlayerName>();
                         _ui_players_name[index].SetActive(true);
@@ -934,14 +933,14 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                         // from the line's first and last map positions.
                         if (_mapPlayerShotLines.ContainsKey(player_lines.Key) && _mapPlayerShotLines[player_lines.Key].Count > shot_id -1)
                         {
-                            uiplayer_name.SetFlyDistance(AlvoLorMath.GetDistanceString(_mapPlayerShotLines[player_lines.Key][shot_id - 1].tm0, _mapPlayerShotLines[player_lines.Key][shot_id - 1].tm1, 0));
+                            uiplayer_name.SetFlyDistance(PalmGolfMath.GetDistanceString(_mapPlayerShotLines[player_lines.Key][shot_id - 1].tm0, _mapPlayerShotLines[player_lines.Key][shot_id - 1].tm1, 0));
                         }
                         else
                         {
                             var tm_std = _palm_hole_data.GetStandardTM();
-                            var tm1 = AlvoLorMath.Position2ToTm(first_point.x, first_point.y, tm_std.x, tm_std.y, _rawimage.mainTexture.width, _rawimage.mainTexture.height);
-                            var tm2 = AlvoLorMath.Position2ToTm(last_point.x, last_point.y, tm_std.x, tm_std.y, _rawimage.mainTexture.width, _rawimage.mainTexture.height);
-                            uiplayer_name.SetFlyDistance(AlvoLorMath.GetDistanceString(tm1, tm2, 0));
+                            var tm1 = PalmGolfMath.Position2ToTm(first_point.x, first_point.y, tm_std.x, tm_std.y, _rawimage.mainTexture.width, _rawimage.mainTexture.height);
+                            var tm2 = PalmGolfMath.Position2ToTm(last_point.x, last_point.y, tm_std.x, tm_std.y, _rawimage.mainTexture.width, _rawimage.mainTexture.height);
+                            uiplayer_name.SetFlyDistance(PalmGolfMath.GetDistanceString(tm1, tm2, 0));
                         }
 
                         index++;
@@ -1010,7 +1009,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         float ih = _rawimage.mainTexture.height;
 
         int curr_hole_no = Convert.ToInt32(GlobalData.Instance._current_hole_no);
-        DBAlvoLorCourseData curr_palm_course = GlobalData.Instance.GetCurrentPalmCourseData();
+        DBPalmGolfCourseData curr_palm_course = GlobalData.Instance.GetCurrentPalmCourseData();
         if (curr_hole_no > 9)
             curr_hole_no -= 9;
 
@@ -1018,7 +1017,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
         int ci = 0;
         Color[] colors = { GlobalColors.PLAYER_1, GlobalColors.PLAYER_2, GlobalColors.PLAYER_3 };
-        var players = new string[] { GlobalData.Instance._talreto_selected_channel.player_id1, GlobalData.Instance._talreto_selected_channel.player_id2, GlobalData.Instance._talreto_selected_channel.player_id3 };
+        var players = new string[] { GlobalData.Instance._cnps_selected_channel.player_id1, GlobalData.Instance._cnps_selected_channel.player_id2, GlobalData.Instance._cnps_selected_channel.player_id3 };
         foreach (var player_id in players)
         {
             // Null player slots are skipped. Colours advance only for players that have shot data,
@@ -1026,12 +1025,12 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             if (player_id == null)
                 continue;
 
-            if(!string.IsNullOrEmpty(player_id) && !GlobalData.Instance._talreto_shots.ContainsKey(player_id))
+            if(!string.IsNullOrEmpty(player_id) && !GlobalData.Instance._cnps_shots.ContainsKey(player_id))
             {
                 continue;
             }
 
-            if (!GlobalData.Instance._talreto_shots.ContainsKey(player_id))
+            if (!GlobalData.Instance._cnps_shots.ContainsKey(player_id))
                 continue;
 
             // 샷 리스트
@@ -1046,8 +1045,8 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                     var shot_start_tm = Utils.LatLngToTM(shots[ii - 1].shot_lat_end, shots[ii - 1].shot_lan_end);
                     var shot_end_tm = Utils.LatLngToTM(shots[ii].shot_lat_end, shots[ii].shot_lan_end);
 
-                    var shot_start_pos = AlvoLorMath.TmToPosition2(shot_start_tm[0], shot_start_tm[1], standard.x, standard.y, iw, ih);
-                    var shot_end_pos = AlvoLorMath.TmToPosition2(shot_end_tm[0], shot_end_tm[1], standard.x, standard.y, iw, ih);
+                    var shot_start_pos = PalmGolfMath.TmToPosition2(shot_start_tm[0], shot_start_tm[1], standard.x, standard.y, iw, ih);
+                    var shot_end_pos = PalmGolfMath.TmToPosition2(shot_end_tm[0], shot_end_tm[1], standard.x, standard.y, iw, ih);
                     var line_pos = new List<Vector2>();
                     line_pos.Add(shot_start_pos);
                     line_pos.Add(shot_end_pos);
@@ -1147,8 +1146,8 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                             Vector2 v_n = Vector3.Cross(v.normalized, Vector3.forward);
 
                             // 홀길이에 따른 휘어짐 줄어들기 시도
-                            var p1 = AlvoLorMath.Position2ToTm(crr.x, crr.y, standard.x, standard.y, iw, ih);
-                            var p2 = AlvoLorMath.Position2ToTm(crr_n.x, crr_n.y, standard.x, standard.y, iw, ih);
+                            var p1 = PalmGolfMath.Position2ToTm(crr.x, crr.y, standard.x, standard.y, iw, ih);
+                            var p2 = PalmGolfMath.Position2ToTm(crr_n.x, crr_n.y, standard.x, standard.y, iw, ih);
                             var hole_length = Vector2.Distance(p1, p2);
                             float offset_length = 150;
                             if (hole_length > 150)
@@ -1415,18 +1414,18 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         title_builder.Append(" R / ");
         title_builder.Append(GlobalData.Instance._current_hole_no);
         title_builder.Append(" 홀 - ");
-        var player1 = GlobalData.Instance.GetTALRETOPlayerData(GlobalData.Instance._talreto_selected_channel.player_id1);
+        var player1 = GlobalData.Instance.GetCNPSPlayerData(GlobalData.Instance._cnps_selected_channel.player_id1);
         if(player1 != null)
         {
             title_builder.Append(player1.player_name);
         }
-        var player2 = GlobalData.Instance.GetTALRETOPlayerData(GlobalData.Instance._talreto_selected_channel.player_id2);
+        var player2 = GlobalData.Instance.GetCNPSPlayerData(GlobalData.Instance._cnps_selected_channel.player_id2);
         if(player2 != null)
         {
             title_builder.Append(" / ");
             title_builder.Append(player2.player_name);
         }
-        var player3 = GlobalData.Instance.GetTALRETOPlayerData(GlobalData.Instance._talreto_selected_channel.player_id3);
+        var player3 = GlobalData.Instance.GetCNPSPlayerData(GlobalData.Instance._cnps_selected_channel.player_id3);
         if(player3 != null)
         {
             title_builder.Append(" / ");
@@ -1482,7 +1481,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             }
         }
 
-        if (GlobalData.Instance._talreto_selected_channel.ch_code == "051")
+        if (GlobalData.Instance._cnps_selected_channel.ch_code == "051")
         {
             _btn_channel_1.GetComponentInChildren<Text>().color = GlobalColors.TEXT_SELECTED;
             _btn_change_jo_1.GetComponent<Image>().color = GlobalColors.TEXT_SELECTED;
@@ -1492,7 +1491,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             _btn_channel_1.GetComponentInChildren<Text>().color = GlobalColors.TEXT_NORMAL;
             _btn_change_jo_1.GetComponent<Image>().color = GlobalColors.TEXT_NORMAL;
         }
-        if (GlobalData.Instance._talreto_selected_channel.ch_code == "052")
+        if (GlobalData.Instance._cnps_selected_channel.ch_code == "052")
         {
             _btn_channel_2.GetComponentInChildren<Text>().color = GlobalColors.TEXT_SELECTED;
             _btn_change_jo_2.GetComponent<Image>().color = GlobalColors.TEXT_SELECTED;
@@ -1502,7 +1501,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             _btn_channel_2.GetComponentInChildren<Text>().color = GlobalColors.TEXT_NORMAL;
             _btn_change_jo_2.GetComponent<Image>().color = GlobalColors.TEXT_NORMAL;
         }
-        if (GlobalData.Instance._talreto_selected_channel.ch_code == "053")
+        if (GlobalData.Instance._cnps_selected_channel.ch_code == "053")
         {
             _btn_channel_3.GetComponentInChildren<Text>().color = GlobalColors.TEXT_SELECTED;
             _btn_change_jo_3.GetComponent<Image>().color = GlobalColors.TEXT_SELECTED;
@@ -1513,9 +1512,9 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             _btn_change_jo_3.GetComponent<Image>().color = GlobalColors.TEXT_NORMAL;
         }
 
-        var p1 = GlobalData.Instance.GetTALRETOPlayerData(GlobalData.Instance._talreto_selected_channel.player_id1);
-        var p2 = GlobalData.Instance.GetTALRETOPlayerData(GlobalData.Instance._talreto_selected_channel.player_id2);
-        var p3 = GlobalData.Instance.GetTALRETOPlayerData(GlobalData.Instance._talreto_selected_channel.player_id3);
+        var p1 = GlobalData.Instance.GetCNPSPlayerData(GlobalData.Instance._cnps_selected_channel.player_id1);
+        var p2 = GlobalData.Instance.GetCNPSPlayerData(GlobalData.Instance._cnps_selected_channel.player_id2);
+        var p3 = GlobalData.Instance.GetCNPSPlayerData(GlobalData.Instance._cnps_selected_channel.player_id3);
         if (p1 != null)
         {
             _text_player_names.text = p1.player_name;
@@ -1530,7 +1529,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         }
 
         // 선수 버튼
-        if (GlobalData.Instance._intent_data != null && GlobalData.Instance._talreto_selected_channel != null)
+        if (GlobalData.Instance._intent_data != null && GlobalData.Instance._cnps_selected_channel != null)
         {
             foreach (var item in _objPlayers)
             {
@@ -1545,7 +1544,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         }
 
         // 홀 버튼
-        if (GlobalData.Instance._intent_data != null && GlobalData.Instance._talreto_selected_channel != null)
+        if (GlobalData.Instance._intent_data != null && GlobalData.Instance._cnps_selected_channel != null)
         {
             foreach (var item in _objHoleNo) // 기본값
             {
@@ -1618,7 +1617,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         }
 
         // 라운드 버튼
-        if (GlobalData.Instance._intent_data != null && GlobalData.Instance._talreto_selected_channel != null)
+        if (GlobalData.Instance._intent_data != null && GlobalData.Instance._cnps_selected_channel != null)
         {
             foreach (var item in _objRound)
             {
@@ -1725,7 +1724,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
         CustomLog.CustomLog_2D_4();
 
-        GlobalData.Instance._intent_data.ch_code = GlobalData.Instance._talreto_selected_channel.ch_code;
+        GlobalData.Instance._intent_data.ch_code = GlobalData.Instance._cnps_selected_channel.ch_code;
         GlobalData.Instance._intent_data.custom_round = v;
         GlobalData.Instance._current_round_no = v;
         GlobalData.Instance._current_shot_no = 0; // 초기 화면
@@ -1739,7 +1738,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
     {
         if (!string.IsNullOrEmpty(GlobalData.Instance._current_player_id))
         {
-            var shots = GlobalData.Instance._talreto_shots;
+            var shots = GlobalData.Instance._cnps_shots;
             if (shots.ContainsKey(GlobalData.Instance._current_player_id))
             {
                 GlobalData.Instance._current_shot_no = v;
@@ -1791,8 +1790,8 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
     /// </summary>
     private void SetPlayers()
     {
-        var p1 = GlobalData.Instance.GetTALRETOPlayerData(GlobalData.Instance._talreto_selected_channel.player_id1);
-        if (p1 != null && GlobalData.Instance._talreto_selected_channel.player_id1 != null)
+        var p1 = GlobalData.Instance.GetCNPSPlayerData(GlobalData.Instance._cnps_selected_channel.player_id1);
+        if (p1 != null && GlobalData.Instance._cnps_selected_channel.player_id1 != null)
         {
             _objPlayers[0].GetComponentInChildren<Text>().text = p1.player_name;
             if (p1.texture != null)
@@ -1812,8 +1811,8 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         {
             _objPlayers[0].SetActive(false);
         }
-        var p2 = GlobalData.Instance.GetTALRETOPlayerData(GlobalData.Instance._talreto_selected_channel.player_id2);
-        if (p2 != null && GlobalData.Instance._talreto_selected_channel.player_id2 != null)
+        var p2 = GlobalData.Instance.GetCNPSPlayerData(GlobalData.Instance._cnps_selected_channel.player_id2);
+        if (p2 != null && GlobalData.Instance._cnps_selected_channel.player_id2 != null)
         {
             _objPlayers[1].GetComponentInChildren<Text>().text = p2.player_name;
             if (p2.texture != null)
@@ -1832,8 +1831,8 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         {
             _objPlayers[1].SetActive(false);
         }
-        var p3 = GlobalData.Instance.GetTALRETOPlayerData(GlobalData.Instance._talreto_selected_channel.player_id3);
-        if (p3 != null && GlobalData.Instance._talreto_selected_channel.player_id3 != null)
+        var p3 = GlobalData.Instance.GetCNPSPlayerData(GlobalData.Instance._cnps_selected_channel.player_id3);
+        if (p3 != null && GlobalData.Instance._cnps_selected_channel.player_id3 != null)
         {
             _objPlayers[2].GetComponentInChildren<Text>().text = p3.player_name;
             if (p3.texture != null)
@@ -1883,19 +1882,19 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
         if (v == 1)
         {
-            GlobalData.Instance._current_player_id = GlobalData.Instance._talreto_selected_channel.player_id1;
+            GlobalData.Instance._current_player_id = GlobalData.Instance._cnps_selected_channel.player_id1;
             // Shot numbering starts at 1 only if the player has at least one segment, meaning two
             // or more records. Otherwise it is 0.
             GlobalData.Instance._current_shot_no = GlobalData.Instance.GetCurrentShots().Length > 1 ? 1 : 0;
         }
         else if (v == 2)
         {
-            GlobalData.Instance._current_player_id = GlobalData.Instance._talreto_selected_channel.player_id2;
+            GlobalData.Instance._current_player_id = GlobalData.Instance._cnps_selected_channel.player_id2;
             GlobalData.Instance._current_shot_no = GlobalData.Instance.GetCurrentShots().Length > 1 ? 1 : 0;
         }
         else if (v == 3)
         {
-            GlobalData.Instance._current_player_id = GlobalData.Instance._talreto_selected_channel.player_id3;
+            GlobalData.Instance._current_player_id = GlobalData.Instance._cnps_selected_channel.player_id3;
             GlobalData.Instance._current_shot_no = GlobalData.Instance.GetCurrentShots().Length > 1 ? 1 : 0;
         }
 
@@ -2043,7 +2042,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             if (msgData._command == "update_buttons")
             {
                 // 코스 선명
-                DBAlvoLorCourseData curr_palm_course = GlobalData.Instance.GetCurrentPalmCourseData();
+                DBPalmGolfCourseData curr_palm_course = GlobalData.Instance.GetCurrentPalmCourseData();
 
                 // 코스 마커 설정
                 _rawimage.gameObject.SetActive(true);

@@ -222,7 +222,7 @@ public class SceneState_LoadingData : FSMState<SceneState>
 			if(palm_holes.Length == 0)
 			{
 				this._loadingPanel.SetText("홀 정보 로딩중 2");
-				Singleton<WebController>.Instance.GetAlvoLorHoleData(data.id_course_data, (holes) => {
+				Singleton<WebController>.Instance.GetPalmGolfHoleData(data.id_course_data, (holes) => {
 					Singleton<GlobalData>.Instance.AddPalmHoleData(data.id_course_data, holes);
 					result += 1;
 				}, () => {

@@ -4,9 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using VectorPainter;
 using Vectrosity;
 
 public class SceneState_LoadingResources : FSMState<SceneState>

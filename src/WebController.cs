@@ -1,16 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Palmgolf.Include.nAPI;
 using UnityEngine;
-using UnityEngine.Networking;
 using BestHTTP;
 using JsonFx.Json;
-using SimpleJSON;
 
 public class WebController : Singleton<WebController>
 {
-    const string live_server = "http://203.0.113.10/palmgolf/";
+    static string live_server => Environment.GetEnvironmentVariable("LIVE_SERVER") ?? "http://203.0.113.10/palmgolf/";
 
     void Awake()
     {

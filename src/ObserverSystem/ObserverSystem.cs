@@ -106,14 +106,14 @@ namespace ObserverSystem
         }
         
         /// <summary>
-        /// Walks every EType from OnReceivedIntentData up to UpperBound, so new message types must
+        /// Walks every EType from OnReceivedIntentData up to MAX, so new message types must
         /// be declared between those two.
         /// </summary>
         static public void RemoveListner( Listener listener )
         {
             if ( !_isInit ) { Init(); }
 
-            for ( EType type = EType.OnReceivedIntentData; type < EType.UpperBound; ++type )
+            for ( EType type = EType.OnReceivedIntentData; type < EType.MAX; ++type )
             {
                 if ( !_listeners.ContainsKey( type ) ) {  continue; }
 
