@@ -449,11 +449,17 @@ public class GlobalData : Singleton<GlobalData>
 
     internal void AddShot(string player_id, string game_id, int round, int hole_no, DBCNPSShot[] ret)
     {
-        // When the player already exists but the game or round key is missing, nothing is stored
-        // and the shots are silently dropped. Only a brand-new player builds the full
-        // game/round/hole chain.
+        // A known player gets the missing game and round keys, so another round's shots are kept.
         if (this._cnps_shots.ContainsKey(player_id))
         {
+            if (!this._cnps_shots[player_id].ContainsKey(game_id))
+            {
+                this._cnps_shots[player_id].Add(game_id, new Dictionary<int, Dictionary<int, DBCNPSShot[]>>());
+            }
+            if (!this._cnps_shots[player_id][game_id].ContainsKey(round))
+            {
+                this._cnps_shots[player_id][game_id].Add(round, new Dictionary<int, DBCNPSShot[]>());
+            }
             if (this._cnps_shots[player_id].ContainsKey(game_id) && this._cnps_shots[player_id][game_id].ContainsKey(round))
             {
                 if (this._cnps_shots[player_id][game_id][round].ContainsKey(hole_no))

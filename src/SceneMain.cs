@@ -241,10 +241,9 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
 
                     break;
                 case "ChangeChannel":
-                    // Switching channel clears the chosen group and all cached data, then reloads
-                    // everything for the new channel code.
+                    // Switching channel clears all cached data, then reloads everything for the new
+                    // channel code and the group the panel chose.
                     Singleton<AppManager>.Instance.SendChCode(Singleton<GlobalData>.Instance._intent_data.ch_code);
-                    Singleton<GlobalData>.Instance._intent_data.custom_jo = string.Empty;
                     Singleton<GlobalData>.Instance.ResetAll();
                     _fsm.ChangeState(SceneState.LoadingData, true);
                     break;
