@@ -34,7 +34,6 @@ public static class TournamentServer
     static readonly JsonSerializerOptions _json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
     static Dictionary<string, List<JsonObject>> _tables = new Dictionary<string, List<JsonObject>>();
     static readonly Dictionary<string, (int status, string body)> _overrides = new Dictionary<string, (int, string)>();
-    static readonly List<string> _requests = new List<string>();
     static HttpListener _listener;
     static string _dataDir;
 
@@ -46,7 +45,6 @@ public static class TournamentServer
     /// <summary>What "{DATA}" in the data files becomes: the data server root.</summary>
     public static string DataUrl => BaseUrl + "palmgolfdata/";
 
-    public static bool IsRunning => _listener != null;
 
     /// <summary>Starts listening on 127.0.0.1:port (0 = a free port) and returns the port. dataDir null = the
     /// data folder next to this assembly.</summary>
@@ -142,12 +140,6 @@ public static class TournamentServer
         lock (_lock) return Table(table).RemoveAll(r => Matches(r, match));
     }
 
-    /// <summary>The records of a table as a JSON array text.</summary>
-    public static string Dump(string table)
-    {
-        lock (_lock) return new JsonArray(Table(table).Select(r => (JsonNode)r.DeepClone()).ToArray()).ToJsonString(_json);
-    }
-
     /// <summary>Answers requests whose path ends with pathEnding with this status (and body) until cleared.</summary>
     public static void SetOverride(string pathEnding, int status, string body = "")
     {
@@ -157,17 +149,6 @@ public static class TournamentServer
     public static void ClearOverrides()
     {
         lock (_lock) _overrides.Clear();
-    }
-
-    /// <summary>"METHOD path p" of every request so far, oldest first.</summary>
-    public static string[] Requests()
-    {
-        lock (_lock) return _requests.ToArray();
-    }
-
-    public static void ClearRequests()
-    {
-        lock (_lock) _requests.Clear();
     }
 
     // ------------------------------------------------------------------
@@ -238,9 +219,6 @@ public static class TournamentServer
         {
             string path = ctx.Request.Url.AbsolutePath;
             string p = ReadP(ctx.Request);
-            lock (_lock) _requests.Add(ctx.Request.HttpMethod + " " + path + (p != null ? " " + p : ""));
-            if (Environment.GetEnvironmentVariable("SERVER_LOG") == "1")
-                Console.Error.WriteLine(ctx.Request.HttpMethod + " " + path + (p != null ? " p=" + p : ""));
 
             (int status, string body)? ov = null;
             lock (_lock)
