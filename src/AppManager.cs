@@ -111,7 +111,12 @@ public class AppManager : Singleton<AppManager>
     {
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            Singleton<AppManager>.Instance.AppClose(ErrorCode.UserExit);
+            // 메시지 박스가 떠 있으면 뒤로 가기는 맨 위 박스를 닫는다.
+            var message_box = FindObjectOfType<UIMessageBox>();
+            if (message_box == null || !message_box.HideByBackButton())
+            {
+                Singleton<AppManager>.Instance.AppClose(ErrorCode.UserExit);
+            }
         }
     }
 

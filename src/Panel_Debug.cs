@@ -77,6 +77,7 @@ public class Panel_Debug : MonoBehaviour
         // The custom graphic type always takes the same value as the graphic type.
         data.custom_graphic_type = Convert.ToInt32(_input_graphic_type.text);
         data.game_id = _input_game_id.text;
+        game = data.game_id;
         // A round of "f" is sent as -1; any other text must parse as an integer.
         if (_input_round.text == "f")
         {
