@@ -182,8 +182,10 @@ namespace UnityEngine
             if (i >= 0) s_Roots[i] = now; else s_Roots.Add(now);
         }
 
-        // Live, non-asset, active objects in hierarchy order (roots in sibling order, depth first).
-        internal static IEnumerable<GameObject> AllLiveActive()
+        // Live, non-asset objects in hierarchy order (roots in sibling order, depth first); without includeInactive,
+        // a switched-off object is skipped with its children.
+        internal static IEnumerable<GameObject> AllLiveActive() => AllLive(false);
+        static IEnumerable<GameObject> AllLive(bool includeInactive = true)
         {
             var stack = new Stack<Transform>();
             var roots = s_Roots.ToArray();
@@ -192,21 +194,7 @@ namespace UnityEngine
             {
                 var t = stack.Pop();
                 var go = t.m_GameObject;
-                if (go.m_Destroyed || go.isAsset || !go.m_ActiveSelf) continue;
-                yield return go;
-                for (int i = t.m_Children.Count - 1; i >= 0; i--) stack.Push(t.m_Children[i]);
-            }
-        }
-        static IEnumerable<GameObject> AllLive()
-        {
-            var stack = new Stack<Transform>();
-            var roots = s_Roots.ToArray();
-            for (int i = roots.Length - 1; i >= 0; i--) stack.Push(roots[i]);
-            while (stack.Count > 0)
-            {
-                var t = stack.Pop();
-                var go = t.m_GameObject;
-                if (go.m_Destroyed || go.isAsset) continue;
+                if (go.m_Destroyed || go.isAsset || (!includeInactive && !go.m_ActiveSelf)) continue;
                 yield return go;
                 for (int i = t.m_Children.Count - 1; i >= 0; i--) stack.Push(t.m_Children[i]);
             }
