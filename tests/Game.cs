@@ -47,9 +47,25 @@ public static class Game
         Assert.True(Until(() => Active(graphic == "0" ? "Panel_CourseView3D_2" : "Panel_CourseView2D_1")), Phone.Screen());
     }
 
-    public static bool Until(Func<bool> condition, float seconds = 120f) => EngineLoop.RunUntil(condition, seconds);
+    public static bool Until(Func<bool> condition, float seconds = 120f) => EngineLoop.RunUntil(() => { WaitForServer(); return condition(); }, seconds);
 
-    public static void Run(float seconds) => EngineLoop.RunFor(seconds);
+    public static void Run(float seconds)
+    {
+        int frames = (int)Math.Ceiling(seconds / EngineLoop.FrameTime - 1e-4);
+        for (int i = 0; i < frames; i++)
+        {
+            WaitForServer();
+            EngineLoop.Step(EngineLoop.FrameTime);
+        }
+    }
+
+    // The stand-in server answers in no virtual time: the clock waits (up to 10 real seconds) for requests in flight,
+    // so timings do not depend on how fast the machine is.
+    static void WaitForServer()
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (BestHTTP.HTTPManager.InFlightCount > 0 && clock.ElapsedMilliseconds < 10000) System.Threading.Thread.Sleep(1);
+    }
 
     public static bool Active(string path)
     {

@@ -229,7 +229,7 @@ public class JobTests
     {
         View(graphic: "0");
         Game.Tap("Bottom/Button_Player1");
-        Assert.True(Game.Until(() => Game.Text(V3 + "/Bottom/Text_MaxShot") == " / 4", 5));
+        Assert.True(Game.Until(() => Game.Text(V3 + "/Bottom/Text_MaxShot") == " / 4", 30));
         Game.Run(0.1f);
         Game.Tap("Controls/Button_SingleShot");
         Assert.True(Game.Active("Bottom/Playing"));
@@ -271,7 +271,7 @@ public class JobTests
         Assert.True(Game.Active(V3));
         Game.Tap("Button_OpenController");
         Game.Tap("Controller/Button_CourseView3D_2");
-        Assert.True(Game.Until(() => Phone.Find("ball_1001") != null, 2)); // the player view shows the player's ball
+        Assert.True(Game.Until(() => Phone.Find("ball_1001") != null, 30)); // the player view shows the player's ball
     }
 
     [Fact]
@@ -285,7 +285,7 @@ public class JobTests
         Assert.Equal(3, Game.Data.GetShots("1002", "2018040005", 1, 5).Length);
         TournamentServer.Update("channels", "{\"jo\":\"1\",\"round\":1,\"ch_code\":\"051\"}", "{\"hole\":6}");
         Game.Run(50); // the channel is read again once no tap came for 60 s
-        Assert.True(Reached(V2, "1 R / 6 홀", 30));
+        Assert.True(Reached(V2, "1 R / 6 홀", 90));
     }
 
     [Fact]
