@@ -63,12 +63,6 @@ namespace BestHTTP
             return this;
         }
 
-        public void Abort()
-        {
-            if (_delivered || State == HTTPRequestStates.Initial) return;
-            HTTPManager.Abort(this);
-        }
-
         public object Current => null;
         public bool MoveNext()
         {
@@ -152,12 +146,6 @@ namespace BestHTTP
             Interlocked.Increment(ref _inFlight);
             var target = req.Uri;
             Task.Run(() => Run(req, target, gen, online));
-        }
-
-        internal static void Abort(HTTPRequest req)
-        {
-            req.State = HTTPRequestStates.Aborted;
-            try { req.Cts?.Cancel(); } catch { }
         }
 
         static async Task Run(HTTPRequest req, Uri target, int gen, bool online)
@@ -270,8 +258,6 @@ namespace BestHTTP.Statistics
     public struct GeneralStatistics
     {
         public StatisticsQueryFlags QueryFlags;
-        public int Connections, ActiveConnections, FreeConnections, RecycledConnections, RequestsInQueue;
-        public int CacheEntityCount; public ulong CacheSize;
-        public int CookieCount; public uint CookieJarSize;
+        public int Connections, ActiveConnections, RequestsInQueue;
     }
 }

@@ -42,7 +42,5 @@ namespace JsonFx.Json
             try { return JsonConvert.DeserializeObject<T>(value, JsonFxSettings.Settings); }
             catch (JsonException e) { throw new JsonDeserializationException(e.Message, e); }
         }
-
-        public static object Deserialize(string value) => Deserialize<object>(value);
     }
 }

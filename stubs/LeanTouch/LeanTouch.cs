@@ -149,15 +149,12 @@ namespace Lean.Touch
 
     public static class LeanGesture
     {
-        public static Vector2 GetScreenCenter() => GetScreenCenter(LeanTouch.Fingers);
         public static Vector2 GetScreenCenter(List<LeanFinger> fingers)
         {
             var sum = Vector2.zero; int n = 0;
             if (fingers != null) foreach (var f in fingers) { sum += f.ScreenPosition; n++; }
             return n > 0 ? sum / n : Vector2.zero;
         }
-
-        public static Vector2 GetLastScreenCenter() => GetLastScreenCenter(LeanTouch.Fingers);
         public static Vector2 GetLastScreenCenter(List<LeanFinger> fingers)
         {
             var sum = Vector2.zero; int n = 0;

@@ -1,5 +1,5 @@
 // Stand-in for Unity's coroutine machinery: Coroutine, the yield instructions (WaitForSeconds,
-// WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, WaitWhile,
+// WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil,
 // CustomYieldInstruction), AsyncOperation, and the scheduler EngineLoop drives each frame.
 using System;
 using System.Collections;
@@ -47,12 +47,6 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
         public override bool keepWaiting => !m_Predicate();
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         double m_Until = -1;
@@ -76,9 +70,6 @@ namespace UnityEngine
     {
         volatile bool m_IsDone;
         public virtual bool isDone => m_IsDone;
-        public virtual float progress => m_IsDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         // Stand-in only: marks the operation finished and raises completed.
         protected void SetDone()

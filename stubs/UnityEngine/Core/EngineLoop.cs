@@ -14,12 +14,8 @@ namespace UnityEngine
         internal static double s_Time, s_UnscaledTime, s_Realtime, s_FixedTime;
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float time => (float)s_Time;
-        public static float unscaledTime => (float)s_UnscaledTime;
-        public static float timeSinceLevelLoad => (float)s_Time;
         public static float realtimeSinceStartup => (float)s_Realtime;
-        public static float fixedTime => (float)s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float timeScale { get; set; } = 1f;
@@ -70,12 +66,6 @@ namespace UnityEngine
             foreach (var mb in s_Behaviours.ToArray())
                 if (!mb.m_Destroyed && mb.m_Awoken && mb.m_GameObject.IsLiveActive)
                     Send(mb, "OnApplicationPause", paused);
-        }
-
-        public static void RunFor(float seconds)
-        {
-            int n = (int)Math.Ceiling(seconds / FrameTime - 1e-4);
-            for (int i = 0; i < n; i++) Step(FrameTime);
         }
 
         // Steps frames (sleeping 1 ms of real time per frame so other threads can post answers) until
@@ -295,8 +285,6 @@ namespace UnityEngine
             foreach (var e in s_Invokes) if (ReferenceEquals(e.owner, mb) && (name == null || e.name == name)) e.cancelled = true;
             s_Invokes.RemoveAll(e => e.cancelled);
         }
-        internal static bool IsInvoking(MonoBehaviour mb, string name)
-            => s_Invokes.Exists(e => !e.cancelled && ReferenceEquals(e.owner, mb) && (name == null || e.name == name));
         static void RunInvokes()
         {
             foreach (var e in s_Invokes.ToArray())

@@ -1,5 +1,5 @@
 // Stand-in for Unity's GameObject: components, active state (SetActive drives Awake/OnEnable/OnDisable
-// through EngineLoop), tag, layer, the component queries and GameObject.Find*.
+// through EngineLoop), tag, layer and the component queries.
 using System;
 using System.Collections.Generic;
 
@@ -25,10 +25,6 @@ namespace UnityEngine
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
             EngineLoop.RegisterGameObject(this);
-        }
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var t in components) AddComponent(t);
         }
 
         public Transform transform => m_Transform;
@@ -76,9 +72,6 @@ namespace UnityEngine
                 Debug.LogError("AddComponent asking for invalid type " + componentType.Name);
                 return null;
             }
-            foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
             Component c;
             try { c = (Component)Activator.CreateInstance(componentType, true); }
             catch (System.Reflection.TargetInvocationException e) { throw e.InnerException ?? e; }
@@ -126,17 +119,10 @@ namespace UnityEngine
             foreach (var c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
             foreach (var c in m_Components) if (c is T t && !c.m_Destroyed) list.Add(t);
-            return list.ToArray();
-        }
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (var c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) list.Add(c);
             return list.ToArray();
         }
 
@@ -180,41 +166,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return default(T);
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = m_Transform; t != null; t = t.m_Parent)
-                if (includeInactive || t.m_GameObject.activeInHierarchy) list.AddRange(t.m_GameObject.GetComponents<T>());
-            return list.ToArray();
-        }
-
-        // Finds an active object by name, or by a path "a/b/c" (a leading '/' anchors it at a root).
-        public static GameObject Find(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            bool anchored = name.StartsWith("/");
-            var segs = name.Trim('/').Split('/');
-            foreach (var go in EngineLoop.AllLiveActive())
-            {
-                var t = go.m_Transform;
-                int i = segs.Length - 1;
-                while (i >= 0 && t != null && t.m_GameObject.name == segs[i]) { t = t.m_Parent; i--; }
-                if (i < 0 && (!anchored || t == null)) return go;
-            }
-            return null;
-        }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in EngineLoop.AllLiveActive()) if (go.m_Tag == tag) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in EngineLoop.AllLiveActive()) if (go.m_Tag == tag) list.Add(go);
-            return list.ToArray();
         }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
         public Vector3 origin { get => m_Origin; set => m_Origin = value; }
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
         public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
     }
 
@@ -24,16 +23,11 @@ namespace UnityEngine
         internal Collider m_Collider;
         internal Transform m_Transform;
         public Vector3 point { get => m_Point; set => m_Point = value; }
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-        public float distance { get => m_Distance; set => m_Distance = value; }
-        public Collider collider => m_Collider;
-        public Transform transform => m_Transform;
     }
 
     public struct LayerMask
     {
         int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
@@ -48,13 +42,6 @@ namespace UnityEngine
             for (int i = 0; i < 32; i++) if (s_Names[i] != null && s_Names[i] == layerName) return i;
             return -1;
         }
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : "";
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
     }
 
     public class Collider : Component
@@ -64,9 +51,7 @@ namespace UnityEngine
         internal override void OnDetach() => s_All.Remove(this);
 
         [SerializeField] bool m_Enabled = true;
-        [SerializeField] bool m_IsTrigger;
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
 
         // World-space axis-aligned box the ray test uses.
         internal virtual void GetBox(out Vector3 center, out Vector3 size)
@@ -80,16 +65,12 @@ namespace UnityEngine
 
     public class MeshCollider : Collider
     {
-        [SerializeField] bool m_Convex;
-        public bool convex { get => m_Convex; set => m_Convex = value; }
     }
 
     public class BoxCollider : Collider
     {
         [SerializeField] Vector3 m_Center;
         [SerializeField] Vector3 m_Size = Vector3.one;
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public Vector3 size { get => m_Size; set => m_Size = value; }
         internal override void GetBox(out Vector3 c, out Vector3 s)
         {
             var t = transform;
@@ -112,8 +93,6 @@ namespace UnityEngine
 
         [SerializeField] TerrainData m_TerrainData = new TerrainData { name = "TerrainData" };
         public TerrainData terrainData { get => m_TerrainData; set => m_TerrainData = value; }
-        // Stand-in only: lets a layout set the terrain size directly ({"type":"Terrain","size":[x,y,z]}).
-        public Vector3 size { get => m_TerrainData != null ? m_TerrainData.size : Vector3.zero; set { if (m_TerrainData == null) m_TerrainData = new TerrainData(); m_TerrainData.size = value; } }
 
         // The most recently added enabled terrain on an active live object.
         public static Terrain activeTerrain
@@ -125,30 +104,15 @@ namespace UnityEngine
                 return null;
             }
         }
-        public static Terrain[] activeTerrains => s_All.FindAll(t => t.IsActive).ToArray();
         internal bool IsActive => !m_Destroyed && m_Enabled && m_TerrainData != null && m_GameObject.IsLiveActive;
 
         public Vector3 GetPosition() => transform.position;
-        // Height of the (flat) surface above the terrain's position.
-        public float SampleHeight(Vector3 worldPosition) => 0f;
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = ~0;
-        public const int IgnoreRaycastLayer = 1 << 2;
-
-        public static bool Raycast(Vector3 origin, Vector3 direction) => Raycast(origin, direction, out _, Mathf.Infinity, DefaultRaycastLayers);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => Raycast(origin, direction, out _, maxDistance, DefaultRaycastLayers);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => Raycast(origin, direction, out _, maxDistance, layerMask);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) => Raycast(origin, direction, out hitInfo, Mathf.Infinity, DefaultRaycastLayers);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray) => Raycast(ray.origin, ray.direction, out _, Mathf.Infinity, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, float maxDistance) => Raycast(ray.origin, ray.direction, out _, maxDistance, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, float maxDistance, int layerMask) => Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray.origin, ray.direction, out hitInfo, Mathf.Infinity, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, DefaultRaycastLayers);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
 
         // Nearest hit among active terrains and enabled colliders on the masked layers, within maxDistance.

@@ -20,10 +20,6 @@ namespace UnityEngine
         [SerializeField] bool m_Orthographic;
         [SerializeField] float m_OrthographicSize = 5f;
         [SerializeField] float m_Aspect = -1f;
-        [SerializeField] float m_Depth;
-        [SerializeField] int m_CullingMask = -1;
-        [SerializeField] CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
-        [SerializeField] Color m_BackgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
 
         // The first enabled camera on an active live object tagged "MainCamera".
         public static Camera main
@@ -37,16 +33,8 @@ namespace UnityEngine
         }
 
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = Mathf.Clamp(value, 1E-05f, 179f); }
-        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
         public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
-        public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
-        public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
         public float aspect { get => m_Aspect > 0f ? m_Aspect : (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
-        public void ResetAspect() => m_Aspect = -1f;
-        public float depth { get => m_Depth; set => m_Depth = value; }
-        public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
-        public CameraClearFlags clearFlags { get => m_ClearFlags; set => m_ClearFlags = value; }
-        public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
         public int pixelWidth => Math.Max(1, Screen.width);
         public int pixelHeight => Math.Max(1, Screen.height);
 
@@ -83,7 +71,6 @@ namespace UnityEngine
         }
         public Vector3 ScreenToWorldPoint(Vector3 p) => ViewportToWorldPoint(ScreenToViewportPoint(p));
         public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
-        public Vector3 ViewportToScreenPoint(Vector3 v) => new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         public Ray ViewportPointToRay(Vector3 v)
         {
             var origin = ViewportToWorldPoint(new Vector3(v.x, v.y, m_NearClipPlane));
@@ -102,7 +89,6 @@ namespace UnityEngine
     public static class RenderSettings
     {
         public static Material skybox { get; set; }
-        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
     }
 
     public sealed class Shader : Object
@@ -116,7 +102,6 @@ namespace UnityEngine
                 return s;
             }
         }
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
@@ -141,14 +126,10 @@ namespace UnityEngine
         public int renderQueue { get; set; } = -1;
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-
-        public bool HasProperty(string name) => m_Colors.ContainsKey(name) || m_Textures.ContainsKey(name) || m_Floats.ContainsKey(name) || name == "_Color" || name == "_MainTex";
         public void SetColor(string name, Color value) => m_Colors[name] = value;
         public Color GetColor(string name) => m_Colors.TryGetValue(name, out var c) ? c : (name == "_Color" ? Color.white : new Color(0, 0, 0, 0));
         public void SetTexture(string name, Texture value) => m_Textures[name] = value;
         public Texture GetTexture(string name) => m_Textures.TryGetValue(name, out var t) ? t : null;
-        public void SetFloat(string name, float value) => m_Floats[name] = value;
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out var f) ? f : 0f;
     }
 
     // Base of Texture2D (Device part); width/height are whatever the texture holds.
@@ -160,29 +141,19 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        [SerializeField] bool m_Enabled = true;
         [SerializeField] Material[] m_Materials = new Material[0];
         bool m_Instanced;
-
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isVisible => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
         public Material sharedMaterial
         {
             get => m_Materials.Length > 0 ? m_Materials[0] : null;
             set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; m_Instanced = false; }
         }
-        public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set { m_Materials = (Material[])(value ?? new Material[0]).Clone(); m_Instanced = false; } }
         // Reading material gives this renderer its own copy first (as Unity does); with no material a
         // default white one is made.
         public Material material
         {
             get { Instance(); return m_Materials[0]; }
             set => sharedMaterial = value;
-        }
-        public Material[] materials
-        {
-            get { Instance(); return (Material[])m_Materials.Clone(); }
-            set => sharedMaterials = value;
         }
         void Instance()
         {

@@ -50,8 +50,6 @@ namespace UnityEngine
 
         public bool Contains(string name) => !_unloaded && Key(name) != null;
 
-        public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
-
         public Object LoadAsset(string name, Type type)
         {
             if (_unloaded) { Debug.LogError("AssetBundle was unloaded: cannot load " + name); return null; }

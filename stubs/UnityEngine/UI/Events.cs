@@ -85,7 +85,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
         public override void RemoveAllListeners() => _listeners.Clear();
         public void Invoke()
         {
@@ -97,8 +96,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         [NonSerialized] readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
         public override void RemoveAllListeners() => _listeners.Clear();
         public void Invoke(T0 arg0)
         {

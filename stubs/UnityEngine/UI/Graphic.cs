@@ -38,8 +38,6 @@ namespace UnityEngine.UI
         [SerializeField] Sprite m_Sprite;
         [SerializeField] float m_FillAmount = 1f;
         [SerializeField] bool m_FillClockwise = true;
-
-        public Sprite sprite { get => m_Sprite; set { m_Sprite = value; SetAllDirty(); } }
         public float fillAmount { get => m_FillAmount; set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
         public bool fillClockwise { get => m_FillClockwise; set { m_FillClockwise = value; SetVerticesDirty(); } }
         public override Texture mainTexture => m_Sprite != null && m_Sprite.texture != null ? m_Sprite.texture : Texture2D.whiteTexture;
