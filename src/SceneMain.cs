@@ -225,6 +225,11 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
 
                     break;
                 case "3D_SelectPlayerView":
+                    // 3D 맵이 없으면 3D_CourseView와 같이 먼저 불러온다.
+                    if (Singleton<GlobalData>.Instance.GetCurrent3DMap() == null)
+                    {
+                        goto case "3D_CourseView";
+                    }
                     _fsm.ChangeState(SceneState._3D_SelectPlayerView, false);
                     break;
                 case "2D_CourseView":

@@ -192,8 +192,8 @@ public class SceneState_3DBase : FSMState<SceneState>
         HideBalls();
         SetActiveLines(false);
 
-        int first = shot_no == -1 ? 1 : shot_no;
         int last = shot_no == -1 ? lines.Count : Mathf.Min(shot_no, lines.Count);
+        int first = shot_no == -1 ? 1 : Mathf.Max(1, last);
         for (int n = first; n <= last; n++)
         {
             var line = lines[n - 1];
@@ -207,11 +207,20 @@ public class SceneState_3DBase : FSMState<SceneState>
                 UpdateShotText(n, lines.Count);
             }
             yield return COPlayShot(player_id, line, on_green);
+            if (n < last)
+            {
+                ShowEndState(line.raw1.GetShotState());
+            }
         }
 
         if (onFinish != null)
         {
             onFinish();
+        }
+        // 마지막 착지 상태는 onFinish가 패널을 되돌린 뒤에 보인다.
+        if (first <= last)
+        {
+            ShowEndState(lines[last - 1].raw1.GetShotState());
         }
     }
 
@@ -226,6 +235,8 @@ public class SceneState_3DBase : FSMState<SceneState>
         target.to.position = line.pos[line.pos.Length - 1];
         target.ball = ball;
         Singleton<CameraPivot>.Instance.ResetAll();
+        // ResetAll의 Destroy는 프레임 끝에 적용되므로 한 프레임 뒤에 따라가기를 붙인다.
+        yield return null;
         Singleton<CameraPivot>.Instance.FollowTarget(target, on_green ? GlobalSettings.FollowingCameraDelay_onGreen : GlobalSettings.FollowingCameraDelay, on_green);
         BroadcastBallSetup(player_id, ball, first_pos);
         if (on_green && _cup_and_flag)
@@ -251,7 +262,6 @@ public class SceneState_3DBase : FSMState<SceneState>
         ball.position = line.pos[line.pos.Length - 1];
         UpdateDistanceText(ball.position, first_pos);
         BroadcastBallSetup(player_id, ball, first_pos);
-        ShowEndState(line.raw1.GetShotState());
         if (on_green && _cup_and_flag)
         {
             _cup_and_flag.SetActiveFlag(true);

@@ -176,6 +176,7 @@ public class JobTests
         Game.Tap("Holes/Button_Hole2");
         Assert.True(Reached(V3, "1 R / 2 홀"));
         Game.Run(0.1f);
+        Assert.Equal("1 / 4", Game.Text(V3 + "/Bottom/Text_LastShot") + Game.Text(V3 + "/Bottom/Text_MaxShot")); // the course view's counter
         Game.Tap("Bottom/Button_Player3");
         Assert.Equal("1003", Game.Data._current_player_id);
         Assert.Equal(" / 4", Game.Text(V3 + "/Bottom/Text_MaxShot"));
@@ -222,33 +223,49 @@ public class JobTests
         Assert.True(cam.position.y > target.tee.position.y + 10f);
         Assert.True(Vector3.Dot(cam.forward, (target.hole.position - target.tee.position).normalized) > 0.5f);
         Assert.True(Game.Active(V3 + "/Bottom/Controls/Button_View2D"));
+        Game.Tap("Controls/Button_BatchShot"); // handed on to the player view, which replays
+        Assert.True(Game.Until(() => Game.Text("Bottom/Text_LastShot") == "2", 30));
     }
 
     [Fact]
     public void J10_View3DReplaysFollowsTheBallAndOrbits()
     {
         View(graphic: "0");
-        Game.Tap("Bottom/Button_Player1");
+        Game.Tap("Bottom/Button_Player2");
+        Game.Tap("Shots/Button_Shot4");
+        Assert.True(Game.Until(() => Game.Active("Bottom/Controls"), 15));
+        Game.Tap("Bottom/Button_Player1"); // the counter (5) is past player 1's 4 segments
         Assert.True(Game.Until(() => Game.Text(V3 + "/Bottom/Text_MaxShot") == " / 4", 30));
         Game.Run(0.1f);
         Game.Tap("Controls/Button_SingleShot");
         Assert.True(Game.Active("Bottom/Playing"));
+        Assert.True(Game.Until(() => Game.Active("Bottom/Controls"), 15));
+        Game.Tap("Controls/Button_SingleShot");
         Assert.Equal("2", Game.Text("Bottom/Text_LastShot"));
         var ball = Phone.Find("ball_1001").transform;
         var cam = Camera.main.transform;
-        Game.Run(2f);
-        Vector3 b = ball.position, c = cam.position;
-        Game.Run(1f);
-        Assert.True(ball.position != b && cam.position != c);
+        void Follows()
+        {
+            Game.Run(1.5f);
+            Vector3 b = ball.position, c = cam.position;
+            Game.Run(1f);
+            Assert.True(ball.position != b && cam.position != c, cam.position + " " + ball.position);
+        }
+        Follows();
         Assert.Contains("김민수", Texts("HUD"));
         Assert.True(Game.Until(() => Game.Active("Bottom/Controls"), 15));
+        Assert.True(Get<Text>(V3 + "/Text_ShotState").enabled);
         Assert.Equal("Rough", Game.Text(V3 + "/Text_ShotState"));
         Assert.True(Metres("Distance/Text_DistanceFly") > 200f);
+        Game.Tap("Controls/Button_SingleShot");
+        Follows(); // the second replay follows too
+        Assert.True(Game.Until(() => Game.Active("Bottom/Controls"), 15));
         Game.Tap("Shots/Button_Shot4");
         Assert.Equal("1", Game.Text("Bottom/Text_LastShot")); // wraps
         Assert.True(Game.Until(() => Game.Active("Bottom/Controls"), 15));
         Game.Tap("Controls/Button_BatchShot");
-        Assert.True(Game.Until(() => Game.Text("Bottom/Text_LastShot") == "3", 30));
+        Assert.True(Game.Until(() => Game.Text("Bottom/Text_LastShot") == "2", 30));
+        Follows(); // and the batch's second segment
         Game.Tap("Playing/Button_Stop");
         Game.Run(0.5f);
         var pivot = CameraPivot.Instance.transform_pivot;
@@ -272,6 +289,10 @@ public class JobTests
         Game.Tap("Button_OpenController");
         Game.Tap("Controller/Button_CourseView3D_2");
         Assert.True(Game.Until(() => Phone.Find("ball_1001") != null, 30)); // the player view shows the player's ball
+        View();
+        Game.Tap("Button_OpenController");
+        Game.Tap("Controller/Button_CourseView3D_2"); // from 2D: the 3D map is loaded first
+        Assert.True(Game.Until(() => Game.Active(V3) && !Game.Active(V2), 30));
     }
 
     [Fact]

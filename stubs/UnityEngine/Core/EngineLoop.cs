@@ -303,7 +303,8 @@ namespace UnityEngine
         static readonly List<(Object obj, double due)> s_PendingDestroy = new List<(Object, double)>();
 
         internal static void ScheduleDestroy(Object obj, float t) => s_PendingDestroy.Add((obj, Time.s_Time + Math.Max(0f, t)));
-        static void RunDestroys()
+        // Also run by Phone after a tap or typed text: input belongs to the frame just stepped, and Unity destroys at its end.
+        internal static void RunDestroys()
         {
             if (s_PendingDestroy.Count == 0) return;
             var due = s_PendingDestroy.FindAll(p => p.due <= Time.s_Time);

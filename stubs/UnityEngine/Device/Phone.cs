@@ -92,7 +92,8 @@ namespace UnityEngine
 
         // Presses the Button (onClick) or Toggle (flips isOn) on the object or, as a click bubbles, its nearest
         // ancestor, if it is active and interactable; the finger also lands there for the next two frames, so touch
-        // listeners see the tap. Exceptions from the handlers are logged, as Unity's event system does.
+        // listeners see the tap. Exceptions from the handlers are logged, as Unity's event system does. What the handlers
+        // Destroy is gone when the tap returns, as at the end of the frame that delivers input in Unity.
         public static bool Tap(string path)
         {
             Canvas.ForceUpdateCanvases();
@@ -103,10 +104,11 @@ namespace UnityEngine
             Finger(target.gameObject);
             try { if (button != null) button.onClick.Invoke(); else toggle.isOn = !toggle.isOn; }
             catch (Exception e) { Debug.LogException(e); }
+            EngineLoop.RunDestroys();
             return true;
         }
 
-        // Types into an active, interactable InputField: its text becomes `text`, then onEndEdit runs.
+        // Types into an active, interactable InputField: its text becomes `text`, then onEndEdit runs (Destroys as for Tap).
         public static bool Type(string path, string text)
         {
             Canvas.ForceUpdateCanvases();
@@ -115,6 +117,7 @@ namespace UnityEngine
             Finger(field.gameObject);
             try { field.text = text; field.onEndEdit.Invoke(field.text); }
             catch (Exception e) { Debug.LogException(e); }
+            EngineLoop.RunDestroys();
             return true;
         }
 
