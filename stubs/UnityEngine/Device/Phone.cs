@@ -166,8 +166,9 @@ namespace UnityEngine
         public static void Resume() => EngineLoop.BroadcastPause(false);
 
         // ---- screen dump ----
-        // One line per active object under each root Canvas, indented by depth, with what its controls show; then the
-        // main camera's pose and the world positions of active objects named like "ball" outside the canvases.
+        // One line per active object under each root Canvas, indented by depth, with its screen position, its scale where
+        // that is not 1 and what its controls show; then the main camera's pose and the world positions of active objects
+        // named like "ball" outside the canvases.
         public static string Screen()
         {
             Canvas.ForceUpdateCanvases();
@@ -193,6 +194,10 @@ namespace UnityEngine
         {
             if (!go.activeSelf) return;
             sb.Append(' ', depth * 2).Append(go.name);
+            var pos = go.transform.position;
+            sb.Append(string.Format(CultureInfo.InvariantCulture, " ({0:0}, {1:0})", pos.x, pos.y));
+            var scale = go.transform.localScale;
+            if (scale != Vector3.one) sb.Append(" x").Append(scale.x.ToString("0.##", CultureInfo.InvariantCulture));
             var text = go.GetComponent<Text>();
             if (text != null && text.enabled) sb.Append(" [Text] ").Append(Quote(text.text));
             var button = go.GetComponent<Button>();
