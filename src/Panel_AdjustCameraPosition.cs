@@ -29,10 +29,12 @@ public class Panel_AdjustCameraPosition : MonoBehaviour
 
     /// <summary>
     /// Runs every time the panel is shown, so the fields always reflect saved values and discard
-    /// text that was typed but never submitted.
+    /// text that was typed but never submitted. It loads them first, as the panel is first shown
+    /// before AppManager.Init loads them.
     /// </summary>
     void OnEnable()
     {
+        GlobalSettings.Load();
         // ToString uses the current culture, and Convert.ToSingle parses with it too. For example,
         // under a comma-decimal culture 1.5 shows as "1,5" and still parses back to 1.5.
         _input_camera_pos[0].text = GlobalSettings.default_camera_localposition.x.ToString();

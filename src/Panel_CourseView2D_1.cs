@@ -423,14 +423,14 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         Vector2 dirVec = _hole.localPosition - _tee.localPosition;
 
         // Vector2.Angle is unsigned, so the quadrant tests pick the turn direction that brings the
-        // tee-to-pin vector onto +x. A vector lying exactly on an axis matches no branch and is
-        // not rotated.
+        // tee-to-pin vector onto +x. A vector lying on the -x, -y or +y axis takes the branch of a
+        // quadrant beside it; one on +x needs no turn.
         float angle = Vector2.Angle(dirVec.normalized, Vector2.right);
         float dotx = Vector2.Dot(Vector2.right, dirVec.normalized);
         float doty = Vector2.Dot(Vector2.up, dirVec.normalized);
-        if (dotx < 0 && doty < 0)
+        if (dotx <= 0 && doty <= 0)
             _rawimage.transform.parent.Rotate(Vector3.forward, angle);
-        else if (dotx > 0 && doty > 0)
+        else if (dotx >= 0 && doty > 0)
             _rawimage.transform.parent.Rotate(Vector3.back, angle);
         else if (dotx < 0 && doty > 0)
             _rawimage.transform.parent.Rotate(Vector3.back, angle);
@@ -1057,8 +1057,8 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                 if (_mapPlayerShotLines.ContainsKey(player_id))
                 {
                     // Replacing the list lets a rebuild triggered by "update_buttons" refresh shot
-                    // lines. The GameObject lists below are appended to, not replaced, and Clear
-                    // is not called on that path.
+                    // lines. The GameObject lists below are appended to; that rebuild empties them
+                    // first.
                     _mapPlayerShotLines[player_id] = lines_container;
                 }
                 else
@@ -1353,7 +1353,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
     public void OnToggle_FlagZoomInOut()
     {
-        if (is_zoomed)
+        if (!is_zoomed)
         {
             Zoom(_hole, GlobalSettings.ZoomRatio);
         }
@@ -1366,7 +1366,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
     public void OnToggle_TeeZoomInOut()
     {
-        if (is_zoomed)
+        if (!is_zoomed)
         {
             Zoom(_tee, GlobalSettings.ZoomRatio);
         }
@@ -1379,7 +1379,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
     public void OnToggle_IP1ZoomInOut()
     {
-        if (is_zoomed)
+        if (!is_zoomed)
         {
             Zoom(_ips[0], GlobalSettings.ZoomRatio);
         }
@@ -1392,7 +1392,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
     public void OnToggle_IP2ZoomInOut()
     {
-        if (is_zoomed)
+        if (!is_zoomed)
         {
             Zoom(_ips[1], GlobalSettings.ZoomRatio);
         }
@@ -1577,40 +1577,42 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                     var shot_temp = GlobalData.Instance.GetPlayerAllShots(id);
                     shots.AddRange(shot_temp);
                 }
-                // Min and Max throw if the players have no shots on any hole. Negative hole
-                // numbers count as hole 1.
-                int min = shots.Min(x => x.hole_cur);
-                int max = shots.Max(x => x.hole_cur);
-
-                if (min < 0)
-                    min = 1;
-                if (max < 0)
-                    max = 1;
-
-                // When min is greater than max, the range wraps past 18. For example, min 16 and
-                // max 3 enables holes 16–18 and 1–3.
-                if (min <= max)
+                // With no shots yet no hole is enabled. Negative hole numbers count as hole 1.
+                if (shots.Count > 0)
                 {
-                    for (int ii = min; ii <= max; ii++)
+                    int min = shots.Min(x => x.hole_cur);
+                    int max = shots.Max(x => x.hole_cur);
+
+                    if (min < 0)
+                        min = 1;
+                    if (max < 0)
+                        max = 1;
+
+                    // When min is greater than max, the range wraps past 18. For example, min 16 and
+                    // max 3 enables holes 16–18 and 1–3.
+                    if (min <= max)
                     {
-                        _objHoleNo[ii - 1].GetComponent<Button>().interactable = true;
-                        _objHoleNo[ii - 1].transform.GetChild(0).GetComponent<Image>().color = GlobalColors.BTN_VALID_HOLE;
-                        _objHoleNo[ii - 1].transform.GetChild(1).GetComponent<Text>().color = GlobalColors.BTN_HOLE_TEXT;
+                        for (int ii = min; ii <= max; ii++)
+                        {
+                            _objHoleNo[ii - 1].GetComponent<Button>().interactable = true;
+                            _objHoleNo[ii - 1].transform.GetChild(0).GetComponent<Image>().color = GlobalColors.BTN_VALID_HOLE;
+                            _objHoleNo[ii - 1].transform.GetChild(1).GetComponent<Text>().color = GlobalColors.BTN_HOLE_TEXT;
+                        }
                     }
-                }
-                else
-                {
-                    for (int ii = min; ii <= 18; ii++)
+                    else
                     {
-                        _objHoleNo[ii - 1].GetComponent<Button>().interactable = true;
-                        _objHoleNo[ii - 1].transform.GetChild(0).GetComponent<Image>().color = GlobalColors.BTN_VALID_HOLE;
-                        _objHoleNo[ii - 1].transform.GetChild(1).GetComponent<Text>().color = GlobalColors.BTN_HOLE_TEXT;
-                    }
-                    for (int ii = 1; ii <= max; ii++)
-                    {
-                        _objHoleNo[ii - 1].GetComponent<Button>().interactable = true;
-                        _objHoleNo[ii - 1].transform.GetChild(0).GetComponent<Image>().color = GlobalColors.BTN_VALID_HOLE;
-                        _objHoleNo[ii - 1].transform.GetChild(1).GetComponent<Text>().color = GlobalColors.BTN_HOLE_TEXT;
+                        for (int ii = min; ii <= 18; ii++)
+                        {
+                            _objHoleNo[ii - 1].GetComponent<Button>().interactable = true;
+                            _objHoleNo[ii - 1].transform.GetChild(0).GetComponent<Image>().color = GlobalColors.BTN_VALID_HOLE;
+                            _objHoleNo[ii - 1].transform.GetChild(1).GetComponent<Text>().color = GlobalColors.BTN_HOLE_TEXT;
+                        }
+                        for (int ii = 1; ii <= max; ii++)
+                        {
+                            _objHoleNo[ii - 1].GetComponent<Button>().interactable = true;
+                            _objHoleNo[ii - 1].transform.GetChild(0).GetComponent<Image>().color = GlobalColors.BTN_VALID_HOLE;
+                            _objHoleNo[ii - 1].transform.GetChild(1).GetComponent<Text>().color = GlobalColors.BTN_HOLE_TEXT;
+                        }
                     }
                 }
             }
@@ -2037,10 +2039,22 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         if (msg._type == ObserverSystem.EType.OnCommandMessage)
         {
             var msgData = msg as ObserverSystem.Msg.OnCommandMessage;
-            // This rebuild skips Clear, so existing line objects are kept and the new ones are
-            // added alongside them.
+            // This rebuild skips Clear. It removes the players' old line and ball objects itself,
+            // keeps the hole's default lines and shows the current player's new lines.
             if (msgData._command == "update_buttons")
             {
+                foreach (var map in new[] { _mapPlayerShadowLines, _mapPlayerDirectLines, _mapPlayerShotCurveLines, _mapPlayerShotBalls })
+                {
+                    foreach (var player_lines in map)
+                    {
+                        foreach (var line in player_lines.Value)
+                        {
+                            Destroy(line);
+                        }
+                        player_lines.Value.Clear();
+                    }
+                }
+
                 // 코스 선명
                 DBPalmGolfCourseData curr_palm_course = GlobalData.Instance.GetCurrentPalmCourseData();
 
@@ -2051,11 +2065,11 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
                 // 마커
                 SetMarkers();
-                SetDefaultShotLine();
                 SetShotLines();
                 UpdateTitle();
                 SetPlayers();
                 UpdateButtonImageColor();
+                ShowCurrentPlayerShotLine();
             }
         }
     }

@@ -169,7 +169,7 @@ public class WebController : Singleton<WebController>
           {
               callbackSuccess(JsonReader.Deserialize<DBCNPSChannel[]>(data));
           }
-          catch (UnityException e)
+          catch (Exception e)
           {
               Debug.Log(data);
               Debug.LogException(e);

@@ -68,8 +68,16 @@ public class JobTests
         View(() => { AddShot("1003", 5, 2, 37.4951, 126.9905); AddShot("1003", 5, 3, 37.4946, 126.9907); }, replay: "0");
         Assert.Equal("1 R / 5 홀 - 김민수 / 이준호 / 박성현", Game.Text(V2 + "/Top/Text_Title")); // the channel's hole
         Assert.Equal("1003", Game.Data._current_player_id); // who played the furthest shot
+        View(() => { TournamentServer.Update("channels", "{\"jo\":\"1\",\"round\":1}", "{\"hole\":0}"); TournamentServer.Remove("shots", "{\"round\":1}"); }, replay: "0");
+        Assert.True(Game.Active("Bottom/Controls") && Game.Active("Rounds/Button_Round1"), Phone.Screen()); // nobody has shot yet
         View(() => TournamentServer.Update("channels", "{\"jo\":\"2\",\"round\":1}", "{\"regdate\":\"Apr 12 2018 02:00:00:000PM\"}"));
         Assert.Equal("1 R / 1 홀 - 최지훈 / 정우진 / 강태영", Game.Text(V2 + "/Top/Text_Title"));
+        Launch(() => TournamentServer.SetOverride("LORVALOR/get_channel_data.php", 200, "not json"));
+        Assert.True(Game.Until(() => Game.Active(Box + "Button_OK"), 30));
+        Assert.Equal("오류가 발생하였습니다.(channel)", Game.Text(Box + "Text_Message"));
+        TournamentServer.ClearOverrides();
+        Game.Tap(Box + "Button_OK"); // retries
+        Assert.True(Game.Until(() => Game.Active(V2), 30));
         Launch(() => TournamentServer.Remove("courses", "{}"));
         Assert.True(Game.Until(() => Phone.FinishCode != null, 30));
         Assert.Equal(40003, Phone.FinishCode);
@@ -113,6 +121,14 @@ public class JobTests
         Assert.True(Get<Button>("Holes/Button_Hole18").interactable);
         Assert.True(Game.Active("Rounds/Button_Round1") && !Game.Active("Rounds/Button_Round2"));
         Assert.True(Game.Active("Channel1/Button_ChangeJo1") && Game.Active("Channel3/Button_Channel3") && !Game.Active("Channel2/Button_ChangeJo2"));
+        foreach (var hole in new[] { 15, 3 }) // tee and pin on one latitude; a par 3
+        {
+            Game.Tap("Holes/Button_Hole" + hole);
+            Assert.True(Reached(V2, "1 R / " + hole + " 홀"));
+            tee = Phone.Find("Markers/Marker_Tee").transform.position;
+            pin = Phone.Find("Markers/Marker_Hole").transform.position;
+            Assert.True(pin.x - tee.x > 800f && Mathf.Abs(tee.y - pin.y) < 1f && tee.x > 0f && pin.x < 1080f && tee.y > 0f && tee.y < 1920f, tee + " " + pin);
+        }
     }
 
     [Fact]
@@ -148,12 +164,16 @@ public class JobTests
         View();
         var view = Phone.Find(V2 + "/View").transform;
         var tee = Phone.Find("Markers/Marker_Tee").transform;
-        Game.Tap("Zoom/Toggle_ZoomTee"); // the shared in/out flag starts "zoomed", so the first tap zooms out
         Game.Tap("Zoom/Toggle_ZoomTee");
         Assert.Equal(3f, view.localScale.x);
         Assert.True(Vector2.Distance(new Vector2(540f, 960f), tee.position) < 1f, tee.position.ToString()); // the tee at the screen centre
+        Game.Tap("Zoom/Toggle_ZoomTee");
+        Assert.Equal(1f, view.localScale.x);
+        Game.Tap("Zoom/Toggle_ZoomFlag");
+        Assert.Equal(3f, view.localScale.x);
         Game.Tap("Zoom/Button_ResetZoom");
         Assert.Equal(1f, view.localScale.x);
+        Game.Run(0.1f); // the taps' fingers lift
         Phone.Pinch(2f);
         Game.Run(0.5f);
         Assert.Equal(2f, view.localScale.x, 2);
@@ -283,6 +303,10 @@ public class JobTests
         AddShot("1002", 5, 2, 37.4950, 126.9905);
         Assert.True(Game.Until(() => Game.Active("Shots/Button_Shot2"), GlobalSettings.CheckDelay + 30));
         Assert.Equal(3, Game.Data.GetShots("1002", "2018040005", 1, 5).Length);
+        Game.Run(0.1f);
+        Assert.Equal("1/ 2", Game.Text("Bottom/Text_LastShot") + Game.Text("Bottom/Text_MaxShot"));
+        const string map = V2 + "/View/MapParent/RawImage_Map"; // one set of curves shown, no aim lines over them
+        Assert.Equal((2, 2, 0), (ActiveChildren(map, "1002_curve"), Phone.Find(map).transform.Cast<Transform>().Count(t => t.name == "1002_curve"), ActiveChildren(map, "Template_Line")));
         TournamentServer.Update("channels", "{\"jo\":\"1\",\"round\":1,\"ch_code\":\"051\"}", "{\"hole\":6}");
         Game.Run(50); // the channel is read again once no tap came for 60 s
         Assert.True(Reached(V2, "1 R / 6 홀", 90));
@@ -376,7 +400,7 @@ public class JobTests
         Phone.Type("Controller/Input_Hole", " 07");
         Assert.Equal("7", Get<InputField>("Controller/Input_Hole").text);
         Game.Tap("Controller/Button_Load");
-        Assert.NotNull(probe.Got);
+        Assert.Equal(7, ((ObserverSystem.Msg.OnLoadHole)probe.Got)._hole);
         Assert.True(Game.Active("Button_OpenController") && !Game.Active("Panel_TestController/Controller"));
         Game.Tap("Button_OpenController");
         Game.Tap("Controller/Button_CourseView3D_1");
@@ -400,6 +424,8 @@ public class JobTests
         Game.Start(false, Intent());
         Game.Run(0.1f);
         Assert.Equal(5f, GlobalSettings.PlayTimeOneShot);
+        Game.Tap("Button_ShowController");
+        Assert.Equal("5", Get<InputField>("Controller/Input_PlayTimeOneShot").text); // the saved value, not the one before the start
         Game.Start(Intent());
         Game.Run(0.1f);
         Assert.Equal(8f, GlobalSettings.PlayTimeOneShot);

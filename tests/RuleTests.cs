@@ -388,6 +388,7 @@ public class RuleTests
 
         PlayerPrefs.Path = path + ".empty";
         GlobalSettings.Load();
+        Assert.Equal((1f, new Vector3(5, 4, 6), 0.995f), (GlobalSettings.BatchShotDelay, GlobalSettings.PuttingCamera_Smooth, GlobalSettings.BoundingRolling_Rough[1]));
         File.Delete(path);
     }
 }
