@@ -81,7 +81,8 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
                     request.Response.Message,
                     request.Response.DataAsText,
                     url));
-                retry = true;
+                // 서버의 오류 응답은 다시 요청하지 않고 번들 없이 넘긴다.
+                callbackProcess(null);
             }
             break;
 
@@ -157,7 +158,7 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
             StartCoroutine(
                 DownloadAssetBundle(new Uri(base_url + cc_id), (object bundle) =>
                 {
-                    _3dmap_bundle.Add(cc_id, bundle as AssetBundle);
+                    _3dmap_bundle[cc_id] = bundle as AssetBundle;
                     StartCoroutine(LoadAsyncMap(_3dmap_bundle[cc_id], cc_id, course_id, callback));
                 })
             );
@@ -181,6 +182,8 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
             if (asyncAsset.asset == null)
             {
                 Debug.LogError("asyncAsset.asset is null");
+                callback(null, null);
+                yield break;
             }
             goMap = Instantiate(asyncAsset.asset as GameObject);
 
@@ -198,7 +201,7 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
             {
                 Debug.LogError("asyncAsset.asset is null");
             }
-            matSkybox = Instantiate(asyncAsset.asset) as Material;
+            matSkybox = asyncAsset.asset == null ? null : Instantiate(asyncAsset.asset) as Material;
         }
 
         if (callback != null)
@@ -218,7 +221,7 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
             StartCoroutine(
                 DownloadAssetBundle(new Uri(base_url + cc_id + "_map"), (object bundle) =>
                 {
-                    _2dmap_bundle.Add(cc_id, bundle as AssetBundle);
+                    _2dmap_bundle[cc_id] = bundle as AssetBundle;
                     StartCoroutine(LoadAsyncMap2D(_2dmap_bundle[cc_id], cc_id, course_id, hole_no, callback));
                 })
             );
@@ -229,7 +232,7 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
     {
         string bundleName = string.Format("assets/{0}_map/{1}/{2}.jpg", cc_id, course_id, hole_no);
 
-        if (!bundle.Contains(bundleName))
+        if (bundle == null || !bundle.Contains(bundleName))
         {
             Debug.LogError(bundleName + " not exist");
             if (callback != null)
@@ -304,10 +307,10 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
         string url = string.Format(data_server + "lanberix/map/{0}/{1}.jpg", courseID, holeID);
         HTTPRequest req = new HTTPRequest(new System.Uri(url), ((request, response) =>
          {
-             if (response.IsFromCache) { }
+             if (response == null || response.IsFromCache) { }
              else { CustomLog.CustomLog_DownLoad_2DMap(); }
 
-             if (response.IsSuccess)
+             if (response != null && response.IsSuccess)
              {
                  if (make_texture)
                  {
@@ -317,7 +320,8 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
              }
              else
              {
-                 retry = true;
+                 // 연결 오류(응답 없음)만 다시 요청한다. 서버의 오류 응답은 텍스쳐 없이 끝난다.
+                 retry = response == null;
              }
              done = true;
          }));
@@ -344,7 +348,7 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
         {
             new HTTPRequest(new Uri(url), (request, response) =>
             {
-                if (response.IsSuccess)
+                if (response != null && response.IsSuccess)
                 {
                     loaded = texture.LoadImage(response.Data);
                     if (!loaded)

@@ -35,9 +35,9 @@ public class CameraFollow_StandOnTarget : CameraFollowBase {
         // ground under it.
         if (Physics.Raycast(this.to.position + offset + Vector3.up * 100, Vector3.down, out hit_target, Mathf.Infinity))
         {
-            // offset.y becomes the hit height plus height. Init adds this to to.position, so the
-            // pivot's final Y is to.y + hit.y + height.
-            this.offset.y = hit_target.point.y + height;
+            // offset.y becomes the hit height above the target plus height. Init adds this to
+            // to.position, so the pivot's final Y is hit.y + height.
+            this.offset.y = hit_target.point.y - this.to.position.y + height;
         }
         else
         {

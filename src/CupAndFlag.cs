@@ -27,9 +27,12 @@ public class CupAndFlag : MonoBehaviour
         {
             // Showing the flag restores the saved colours instantly. Hiding it fades to clear over
             // 1 second with DOTween.
+            // A fade still running is killed first, or it would keep overwriting the colours.
             Renderer r = _poll.GetComponent<Renderer>();
+            DOTween.Kill(r.material);
             r.material.color = _color_poll;
             Renderer r2 = _flag.GetComponent<Renderer>();
+            DOTween.Kill(r2.material);
             r2.material.color = _color_flag;
 
         }

@@ -517,8 +517,8 @@ public class GlobalData : Singleton<GlobalData>
     internal DBCNPSShot[] GetCurrentShots()
     {
         var player_id = this._current_player_id;
-        // Throws if no channel is selected. The empty-id checks below only run after this read.
-        var game_id = this._cnps_selected_channel.game_id;
+        // With no channel selected the game id is null, and the empty-id check below returns.
+        var game_id = this._cnps_selected_channel?.game_id;
         var round = this._current_round_no;
         var hole_no = this._current_hole_no;
 

@@ -249,6 +249,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         }
         _listDefaultShotLine.Clear();
         _listDefaultShadowLine.Clear();
+        _dicPoints.Clear();
 
         foreach (Transform item in _ips_img)
         {
@@ -362,13 +363,12 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         // Init sets this callback, but the branches below may replace or clear it.
         _finishPlayingAnimations = OnClick_StopPlaying;
 
-        // A pending last shot is consumed once. The current player's lines are shown in full, then
-        // the next single shot is played. This assumes that player has entries in every map.
+        // A pending last shot is consumed once. The current player's lines, if any, are shown in
+        // full, then the next single shot is played.
         if (GlobalData.Instance.GetLastShot() != null)
         {
             GlobalData.Instance.ClearLastShot();
-            ShowShotLine(_mapPlayerShadowLines[GlobalData.Instance._current_player_id], null, _mapPlayerShotLines[GlobalData.Instance._current_player_id]);
-            ShowShotLine(_mapPlayerShotCurveLines[GlobalData.Instance._current_player_id], _mapPlayerShotBalls[GlobalData.Instance._current_player_id], null);
+            ShowCurrentPlayerShotLine();
             OnClick_SingleShot();
         }
         else if (_mapPlayerShotCurveLines.ContainsKey(GlobalData.Instance._current_player_id))
@@ -2050,6 +2050,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                         foreach (var line in player_lines.Value)
                         {
                             Destroy(line);
+                            _dicPoints.Remove(line);
                         }
                         player_lines.Value.Clear();
                     }

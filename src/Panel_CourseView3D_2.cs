@@ -497,9 +497,9 @@ public class Panel_CourseView3D_2 : MonoBehaviour, ObserverSystem.Listener
         DBCNPSPlayer p1 = Singleton<GlobalData>.Instance.GetCNPSPlayerData(Singleton<GlobalData>.Instance._cnps_selected_channel.player_id1);
         DBCNPSPlayer p2 = Singleton<GlobalData>.Instance.GetCNPSPlayerData(Singleton<GlobalData>.Instance._cnps_selected_channel.player_id2);
         DBCNPSPlayer p3 = Singleton<GlobalData>.Instance.GetCNPSPlayerData(Singleton<GlobalData>.Instance._cnps_selected_channel.player_id3);
-        // Names are joined with newlines. p1 replaces the previous text, and p2 and p3 append to
-        // it.
-        if (p1 != null) this._text_player_names.text = p1.player_name;
+        // Names are joined with newlines. p1 (or an empty text without it) replaces the previous
+        // text, and p2 and p3 append to it.
+        this._text_player_names.text = p1 != null ? p1.player_name : string.Empty;
 		if (p2 != null) this._text_player_names.text += "\n" + p2.player_name;
 		if (p3 != null) this._text_player_names.text += "\n" + p3.player_name;
 

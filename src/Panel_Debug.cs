@@ -40,6 +40,7 @@ public class Panel_Debug : MonoBehaviour
         _input_graphic_type.text = PlayerPrefs.GetString("_input_graphic_type.text", "0");
         _input_game_id.text = PlayerPrefs.GetString("_input_game_id.text", "2018040005");
         _input_round.text = PlayerPrefs.GetString("_input_round.text", "1");
+        game = _input_game_id.text;
     }
 
     //---------------------------------------------------------
@@ -131,7 +132,7 @@ public class Panel_Debug : MonoBehaviour
     public void OnClick_Button4()
     {
         InsertMessage("Button4");
-        // Does nothing until game has a value.
+        // Uses the game id field's value, set at start and by OnClick_Run.
         if (!String.IsNullOrEmpty(game))
         {
             WebController.Instance.GetCNPSPlayerData(game, (DBCNPSPlayer[] rows) =>

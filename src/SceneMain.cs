@@ -39,9 +39,10 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
     // Use this for destroying
     void OnDestroy()
     {
-        // Removes this listener from every event type registered in Awake, so the handler holds no
-        // reference to a destroyed scene.
+        // Removes this listener from every event type registered in Awake, and the tap handler, so
+        // neither holds a reference to a destroyed scene.
         ObserverSystem.Handler.RemoveListner(this);
+        LeanTouch.OnFingerTap -= OnFingerTap;
     }
 
     // Use this for waiting state
@@ -310,7 +311,7 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
                                     // A newest shot with shot_no 0 is not stored or reported.
                                     if (target.shot_no != 0)
                                     {
-                                        Singleton<GlobalData>.Instance.AddShot(channel.player_id1, request_intent.game_id, channel.round, hole_no, ret);
+                                        Singleton<GlobalData>.Instance.AddShot(channel.player_id1, channel.game_id, channel.round, hole_no, ret);
 
                                         // Callbacks for different players and holes may finish in
                                         // any order; the last one to run decides the reported last
@@ -423,8 +424,10 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
                                 }
                                 else if (!string.IsNullOrEmpty(Singleton<GlobalData>.Instance._intent_data.custom_jo))
                                 {
+                                    // 선택한 조가 없으면 LoadingData와 같이 최근 채널을 고른다.
                                     Singleton<GlobalData>.Instance._cnps_selected_channel =
-                                        channels.Where(x => x.jo == Singleton<GlobalData>.Instance._intent_data.custom_jo).FirstOrDefault();
+                                        channels.Where(x => x.jo == Singleton<GlobalData>.Instance._intent_data.custom_jo).FirstOrDefault()
+                                        ?? channels.OrderByDescending(x => x.GetDateTime()).FirstOrDefault();
                                 }
                                 else
                                 {

@@ -45,7 +45,11 @@ public class SceneState_LoadingData : FSMState<SceneState>
 			Singleton<WebController>.Instance.GetPalmCourseData(channel.game_id, (courses) => {
 				Singleton<GlobalData>.Instance.AddPalmCourseData(channel.game_id, courses);
 				is_done = true;
-			}, () => { });
+			}, () => {
+				is_done = true;
+				pFsm.ChangeState(SceneState.Init);
+				Singleton<AppManager>.Instance.AppClose(ErrorCode.PALM_NoCourseData);
+			});
 			yield return new WaitUntil(() => is_done == true);
 			is_done = false;
 			// An empty course list after loading is fatal.

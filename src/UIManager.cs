@@ -41,7 +41,7 @@ public class UIManager : Singleton<UIManager>
         }
 
 
-        _panels.Add(panel_name, panel);
+        _panels[panel_name] = panel;
         return panel;
     }
 

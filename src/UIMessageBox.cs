@@ -126,6 +126,7 @@ public class UIMessageBox : MonoBehaviour
 
         if (_msgs.Count == 0)
         {
+            CancelInvoke("OnBtnCancel");
             this.gameObject.SetActive(false);
         }
         else
@@ -159,6 +160,7 @@ public class UIMessageBox : MonoBehaviour
 
         if (_msgs.Count == 0)
         {
+            CancelInvoke("OnBtnCancel");
             this.gameObject.SetActive(false);
         }
         else
@@ -243,10 +245,11 @@ public class UIMessageBox : MonoBehaviour
         _btnConfirm.GetComponentInChildren<Text>().text = m._ok_text;
         _btnCancel.GetComponentInChildren<Text>().text = m._cancel_text;
 
+        // A pending auto hide belongs to the box that was on top; it starts again when that box
+        // is back on top.
+        CancelInvoke("OnBtnCancel");
         if (m._auto_hide_delay > 0.0f)
         {
-            // A delayed cancel acts on whatever box is on top when it fires, which may no longer
-            // be this one.
             this.Invoke("OnBtnCancel", m._auto_hide_delay);
         }
 
@@ -266,9 +269,10 @@ public class UIMessageBox : MonoBehaviour
         {
         }
 
-        // The top is copied before popping so its callbacks still run; with an empty stack this
-        // throws.
+        // The top and its check are read before popping, which refreshes the box below and resets
+        // the toggle; with an empty stack this throws.
         var msgBox = _msgs[_msgs.Count - 1];
+        bool isCheck = _toggle_check.isOn;
         PopMessage();
 
         // Pop후에 처리가 되어야 함.
@@ -279,7 +283,7 @@ public class UIMessageBox : MonoBehaviour
 
         if (msgBox._resultCheckAction != null)
         {
-            msgBox._resultCheckAction(true, _toggle_check.isOn);
+            msgBox._resultCheckAction(true, isCheck);
         }
 
         // These clear only the local copy, not the stored message.

@@ -81,6 +81,9 @@ public class JobTests
         Launch(() => TournamentServer.Remove("courses", "{}"));
         Assert.True(Game.Until(() => Phone.FinishCode != null, 30));
         Assert.Equal(40003, Phone.FinishCode);
+        Launch(() => TournamentServer.SetOverride("get_course_data_by_game_id.php", 500)); // the request fails
+        Assert.True(Game.Until(() => Phone.FinishCode != null, 30));
+        Assert.Equal(40003, Phone.FinishCode);
     }
 
     [Fact]
@@ -103,6 +106,22 @@ public class JobTests
         Game.Start(false, Intent());
         Assert.True(Game.Until(() => Game.Active(V2) || Game.Active("Panel_MessageBox"), 30));
         Assert.False(Game.Active("Panel_MessageBox")); // asked once
+
+        Launch(() => TournamentServer.Update("players", "{\"player_id\":\"1001\"}", "{\"player_pic\":\"http://127.0.0.1:1/1001.png\"}"));
+        Assert.True(Game.Until(() => Game.Active(V2), 30)); // a photo that can't be reached is skipped
+        Launch(consent: false);
+        Assert.True(Game.Until(() => Game.Active(Box + "Button_OK"), 30));
+        Phone.Online = false;
+        Game.Tap(Box + "Button_OK");
+        Game.Run(1f);
+        Phone.Online = true;
+        Assert.True(Game.Until(() => Game.Active(V2), 30)); // the map asked for offline comes once online
+        foreach (var (graphic, path, code) in new[] { ("1", "map/201/1.jpg", 40001), ("0", "terrain/Android/101", 40004) })
+        {
+            Launch(() => TournamentServer.SetOverride(path, 404), graphic);
+            Assert.True(Game.Until(() => Phone.FinishCode != null, 30));
+            Assert.Equal(code, Phone.FinishCode);
+        }
     }
 
     [Fact]
@@ -331,6 +350,22 @@ public class JobTests
         TournamentServer.Update("channels", "{\"jo\":\"1\",\"round\":1,\"ch_code\":\"051\"}", "{\"hole\":6}");
         Game.Run(50); // the channel is read again once no tap came for 60 s
         Assert.True(Reached(V2, "1 R / 6 홀", 90));
+        View(() => TournamentServer.Update("channels", "{\"jo\":\"1\",\"round\":1,\"ch_code\":\"051\"}", "{\"hole\":6}"), replay: "0");
+        Game.Run(61); // nobody has played hole 6; no tap for 60 s
+        var errors = new List<string>();
+        Action<string, string, LogType> log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message); };
+        Debug.OnLog += log;
+        AddShot("1002", 6, 1, 37.4935, 126.9925); // a first record with no tee record before it: the view jumps to it
+        Assert.True(Game.Until(() => Game.Data._current_player_id == "1002", GlobalSettings.CheckDelay + 30));
+        Game.Run(0.5f);
+        Debug.OnLog -= log;
+        Assert.Empty(errors);
+        Game.Tap("Channel2/Button_Channel2"); // group 3 of 052
+        Assert.True(Reached(V2, "1 R / 4 홀 - 조현우"));
+        TournamentServer.Update("channels", "{\"ch_code\":\"052\",\"round\":1}", "{\"jo\":\"4\"}");
+        TournamentServer.AddRecord("channels", "{\"game_id\":\"2018040005\",\"round\":1,\"ch_code\":\"052\",\"jo\":\"5\",\"player_id1\":\"1007\",\"player_id2\":\"1008\",\"player_id3\":\"1009\",\"regdate\":\"Apr 12 2018 01:30:00:000PM\",\"hole\":7,\"startHole\":1}");
+        Game.Run(50);
+        Assert.True(Reached(V2, "1 R / 7 홀", 90)); // group 3 is gone: the latest group
     }
 
     [Fact]
@@ -380,6 +415,8 @@ public class JobTests
     public void J15_DebugPanelRunsTypedIntentRemembersPresetsAndProbes()
     {
         View();
+        Game.Tap("Panel_Debug/Button_4"); // the game field's id, with no run before
+        Game.Until(() => Texts("Panel_Debug/ScrollView/Content").Length > 2, 30);
         Phone.Type("Panel_Debug/Input_ChCode", "052");
         Phone.Type("Panel_Debug/Input_GraphicType", "1");
         Phone.Type("Panel_Debug/Input_Round", "f");
@@ -387,8 +424,6 @@ public class JobTests
         Assert.True(Reached(V2, "1 R / 1 홀 - 조현우"), Game.Text(V2 + "/Top/Text_Title"));
         Assert.Equal(2, Game.Data._cnps_selected_channel.round); // "f": the final round's channel
         Assert.Equal("052", PlayerPrefs.GetString("_input_ch_code.text"));
-        Game.Tap("Panel_Debug/Button_4");
-        Game.Until(() => Texts("Panel_Debug/ScrollView/Content").Length > 2, 30);
         Game.Tap("Panel_Debug/Button_5");
         Game.Until(() => Texts("Panel_Debug/ScrollView/Content").Length > 4, 30);
         Assert.Equal(new[] { "", "Button4", "9 rows.", "Button5", "5 rows." }, Texts("Panel_Debug/ScrollView/Content"));

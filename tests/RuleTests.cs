@@ -273,6 +273,9 @@ public class RuleTests
         Assert.Same(p2, gd.GetCurrentShots());
         gd._current_player_id = string.Empty;
         Assert.Empty(gd.GetCurrentShots());
+        gd._current_player_id = "p2";
+        gd.ResetAll(); // no channel either
+        Assert.Empty(gd.GetCurrentShots());
     }
 
     [Fact]
@@ -350,6 +353,12 @@ public class RuleTests
         Assert.Equal("auto", Shown());
         Game.Run(0.4f);
         Assert.Null(Shown());
+        ui.PopupMessage("auto", EMessageBoxType.OK, r => log.Add("auto " + r), auto_hide_delay: 2f);
+        Game.Tap(Box + "Button_OK"); // closed before its delay: the next box stays
+        ui.PopupMessage("next", EMessageBoxType.OK);
+        Game.Run(2.2f);
+        Assert.Equal("next", Shown());
+        Game.Tap(Box + "Button_OK");
 
         // Back button: closes the top box (an OK box confirms, an OK-Cancel box cancels); false when none.
         ui.PopupMessage("a", EMessageBoxType.OKCancel, r => log.Add("a " + r));
@@ -360,7 +369,13 @@ public class RuleTests
         Assert.True(box.HideByBackButton());
         Assert.Null(Shown());
         Assert.False(box.HideByBackButton());
-        Assert.Equal(new[] { "second True", "first False", "auto False", "b True", "a False" }, log);
+        Assert.Equal(new[] { "second True", "first False", "auto False", "auto True", "b True", "a False" }, log);
+
+        // A panel destroyed elsewhere is made again when asked for.
+        UnityEngine.Object.Destroy(box.gameObject);
+        Game.Run(0.1f);
+        ui.PopupMessage("again");
+        Assert.Equal("again", Shown());
     }
 
     [Fact]

@@ -88,6 +88,7 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
+        public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
 
         // Unity finds message/coroutine methods by name at any access level, also in base classes.
         internal static MethodInfo FindMethod(Type type, string name, int paramCount)
