@@ -12,7 +12,7 @@ public class CameraFollowBase : MonoBehaviour {
 	protected Camera mainCamera;
 	
 	protected float delay;
-	protected float cr;
+	protected float remaining_time;
 
 	public bool isOnGreen;
 	
@@ -26,7 +26,7 @@ public class CameraFollowBase : MonoBehaviour {
         // If no collider lies below the pivot, it is walked toward from until ground is found.
         if (!Physics.Raycast(position + Vector3.up * 100, Vector3.down, out hit_target, Mathf.Infinity))
         {
-            Vector3 tart_pos = (from.position - to.position).normalized;
+            Vector3 dir = (from.position - to.position).normalized;
 
 
             float total_distance = (from.position - to.position).magnitude;
@@ -34,7 +34,7 @@ public class CameraFollowBase : MonoBehaviour {
             // pivot is left at the last step.
             for (float i = 0; i < total_distance; i++)
             {
-                cam_pivot.position = position + tart_pos * i;
+                cam_pivot.position = position + dir * i;
 
                 if (Physics.Raycast(cam_pivot.position + Vector3.up * 100, Vector3.down, out hit_target, Mathf.Infinity))
                 {
@@ -52,13 +52,12 @@ public class CameraFollowBase : MonoBehaviour {
         if (cam_pivot == null || ball == null || from == null || to == null){ return; }
 
         // During the delay phase the camera does nothing. Init runs exactly once, on the step
-        // where delay drops below zero. After that UpdateCam runs until cr, the duration, runs
-        // out.
+        // where delay drops below zero. After that UpdateCam runs until remaining_time runs out.
         if (delay < 0)
         {
-            cr -= Time.deltaTime;
+            remaining_time -= Time.deltaTime;
 
-            if (cr > 0)
+            if (remaining_time > 0)
             {
                 UpdateCam();
             }
@@ -94,7 +93,7 @@ public class CameraFollowBase : MonoBehaviour {
         this.delay = delay;
         // A duration of 0 means effectively unlimited: 1e8 seconds.
         if (duration == 0) duration = 100000000f;
-        this.cr = duration;
+        this.remaining_time = duration;
 
         this.isOnGreen = isOnGreen;
         mainCamera = cam.GetComponent<Camera>();

@@ -22,9 +22,9 @@ public class GeoTrans : MonoBehaviour
         instance = this;
 
         var tm = (ProjectedCoordinateSystem)new CoordinateSystemFactory().CreateFromWkt(TM_WKT);
-        var transform = new CoordinateTransformationFactory().CreateFromCoordinateSystems(tm.GeographicCoordinateSystem, tm);
-        _to_tm = transform.MathTransform;
-        _to_latlng = transform.MathTransform.Inverse();
+        var transformation = new CoordinateTransformationFactory().CreateFromCoordinateSystems(tm.GeographicCoordinateSystem, tm);
+        _to_tm = transformation.MathTransform;
+        _to_latlng = transformation.MathTransform.Inverse();
     }
 
     /// <returns>{ x, y }</returns>

@@ -241,17 +241,17 @@ public class Panel_CourseView3D_2 : MonoBehaviour, ObserverSystem.Listener
     public void SetActiveLines(bool active)
     {
         // Null entries are skipped so missing inspector slots are tolerated.
-        foreach (var idel in this._player_lines)
+        foreach (var line in this._player_lines)
         {
-            if (idel)
-                idel.enabled = active;
+            if (line)
+                line.enabled = active;
         }
         // Name labels are toggled together with the trajectory lines, so hiding the lines also
         // hides the floating names.
-        foreach (var idel in this._ui_players_name)
+        foreach (var name_label in this._ui_players_name)
         {
-            if (idel)
-                idel.SetActive(active);
+            if (name_label)
+                name_label.SetActive(active);
         }
     }
 
@@ -345,16 +345,16 @@ public class Panel_CourseView3D_2 : MonoBehaviour, ObserverSystem.Listener
 
                 for (int i = 0; i < this._shot_wrapper.transform.childCount; i++)
                 {
-                    var transform = this._shot_wrapper.transform.GetChild(i);
+                    var shot_item = this._shot_wrapper.transform.GetChild(i);
                     // Child i is shown only when i < count - 1. With 4 shots, children 0, 1 and 2
                     // are visible.
                     if (i < count - 1)
                     {
-                        transform.gameObject.SetActive(true);
+                        shot_item.gameObject.SetActive(true);
                     }
                     else
                     {
-                        transform.gameObject.SetActive(false);
+                        shot_item.gameObject.SetActive(false);
                     }
                 }
                 this._btn_batch_shot.SetActive(true);
@@ -413,9 +413,9 @@ public class Panel_CourseView3D_2 : MonoBehaviour, ObserverSystem.Listener
         this._btn_change_jo_3.SetActive(false);
 
         var channel_codes = Singleton<GlobalData>.Instance.GetChannelCodes();
-	    foreach (var idel in channel_codes)
+	    foreach (var ch_code in channel_codes)
         {
-            if (idel == "051")
+            if (ch_code == "051")
             {
                 this._btn_channel_1.transform.parent.gameObject.SetActive(true);
                 var jo_collections = Singleton<GlobalData>.Instance.GetJo_InChannel("051");
@@ -429,7 +429,7 @@ public class Panel_CourseView3D_2 : MonoBehaviour, ObserverSystem.Listener
                     }
                 }
             }
-            if(idel == "052")
+            if(ch_code == "052")
             {
                 this._btn_channel_2.transform.parent.gameObject.SetActive(true);
                 var jo_collections = Singleton<GlobalData>.Instance.GetJo_InChannel("052");
@@ -441,7 +441,7 @@ public class Panel_CourseView3D_2 : MonoBehaviour, ObserverSystem.Listener
                     }
                 }
             }
-            if (idel == "053")
+            if (ch_code == "053")
             {
                 this._btn_channel_3.transform.parent.gameObject.SetActive(true);
                 var jo_collections = Singleton<GlobalData>.Instance.GetJo_InChannel("053");
@@ -506,9 +506,9 @@ public class Panel_CourseView3D_2 : MonoBehaviour, ObserverSystem.Listener
         // 선수 버튼
         if (Singleton<GlobalData>.Instance._intent_data != null && Singleton<GlobalData>.Instance._cnps_selected_channel != null)
         {
-			foreach (var idel in this._objPlayers)
+			foreach (var player_button in this._objPlayers)
             {
-                idel.GetComponent<Image>().color = GlobalColors.BTN_NORMAL;
+                player_button.GetComponent<Image>().color = GlobalColors.BTN_NORMAL;
             }
             // A negative player number means no player is selected, so every player button keeps
             // BTN_NORMAL.
@@ -525,26 +525,26 @@ public class Panel_CourseView3D_2 : MonoBehaviour, ObserverSystem.Listener
         if (Singleton<GlobalData>.Instance._intent_data != null && Singleton<GlobalData>.Instance._cnps_selected_channel != null)
         {
             // 버튼 색
-            foreach (GameObject idel in _objHoleNo)
+            foreach (GameObject hole_button in _objHoleNo)
             {
-                idel.GetComponentInChildren<Image>().color = GlobalColors.BTN_HOLE;
-                idel.transform.GetChild(1).GetComponent<Text>().color = GlobalColors.BTN_HOLE_TEXT_INVALID;
+                hole_button.GetComponentInChildren<Image>().color = GlobalColors.BTN_HOLE;
+                hole_button.transform.GetChild(1).GetComponent<Text>().color = GlobalColors.BTN_HOLE_TEXT_INVALID;
             }
             // 선택된 버튼 색
-            _objHoleNo[Convert.ToInt32(Singleton<GlobalData>.Instance._current_hole_no) - 1].GetComponent<Image>().color = GlobalColors.BTN_SELECTED;
+            _objHoleNo[Singleton<GlobalData>.Instance._current_hole_no - 1].GetComponent<Image>().color = GlobalColors.BTN_SELECTED;
             // 클릭 불가 기능
-            foreach (GameObject idel in _objHoleNo)
+            foreach (GameObject hole_button in _objHoleNo)
             {
-                idel.GetComponent<Button>().interactable = false;
+                hole_button.GetComponent<Button>().interactable = false;
             }
             // 리플레이 모드에서 처리
             if (Singleton<GlobalData>.Instance._intent_data.IsReplay())
             {
-                foreach (GameObject idel in _objHoleNo)
+                foreach (GameObject hole_button in _objHoleNo)
                 {
-                    idel.GetComponent<Button>().interactable = true;
-                    idel.transform.GetChild(0).GetComponent<Image>().color = GlobalColors.BTN_VALID_HOLE;
-                    idel.transform.GetChild(1).GetComponent<Text>().color = GlobalColors.BTN_HOLE_TEXT;
+                    hole_button.GetComponent<Button>().interactable = true;
+                    hole_button.transform.GetChild(0).GetComponent<Image>().color = GlobalColors.BTN_VALID_HOLE;
+                    hole_button.transform.GetChild(1).GetComponent<Text>().color = GlobalColors.BTN_HOLE_TEXT;
                 }
             }
             else
@@ -552,9 +552,9 @@ public class Panel_CourseView3D_2 : MonoBehaviour, ObserverSystem.Listener
                 // The enabled holes come from the shots of all current players combined.
                 var current_player_ids = Singleton<GlobalData>.Instance.GetCurrentPlayerIDs();
                 var all = new List<DBCNPSShot>();
-                foreach (var idel in current_player_ids)
+                foreach (var player_id in current_player_ids)
                 {
-                    var shots = Singleton<GlobalData>.Instance.GetPlayerAllShots(idel);
+                    var shots = Singleton<GlobalData>.Instance.GetPlayerAllShots(player_id);
                     all.AddRange(shots);
                 }
                 if (all.Count > 0)
@@ -598,13 +598,13 @@ public class Panel_CourseView3D_2 : MonoBehaviour, ObserverSystem.Listener
         if (Singleton<GlobalData>.Instance._intent_data != null && Singleton<GlobalData>.Instance._cnps_selected_channel != null)
         {
             // 버튼 색
-            foreach (GameObject idel in _objRound)
+            foreach (GameObject round_button in _objRound)
             {
-                idel.GetComponentInChildren<Image>().color = GlobalColors.BTN_ROUND;
-                idel.SetActive(false);
+                round_button.GetComponentInChildren<Image>().color = GlobalColors.BTN_ROUND;
+                round_button.SetActive(false);
             }
             // 선택된 버튼 색
-            _objRound[Convert.ToInt32(Singleton<GlobalData>.Instance._current_round_no) - 1].GetComponent<Image>().color = GlobalColors.BTN_SELECTED;
+            _objRound[Singleton<GlobalData>.Instance._current_round_no - 1].GetComponent<Image>().color = GlobalColors.BTN_SELECTED;
 
             // Only as many round buttons as _intent_data.round are shown. Any exception from this
             // loop, such as more rounds than buttons, is swallowed and leaves the buttons shown so

@@ -60,17 +60,17 @@ public class SceneState_3D_SelectPlayerView : SceneState_3DBase
         {
             StartCoroutine(COPointOverview(0f));
            
-            int pidc = Singleton<GlobalData>.Instance.GetCurrentPlayerNo();
+            int player_no = Singleton<GlobalData>.Instance.GetCurrentPlayerNo();
             // Player numbers 0 to 2 map to 1 to 3; any other number draws no lines here.
-            if (pidc == 0)
+            if (player_no == 0)
             {
                 OnClick_Player(1);
             }
-            if (pidc == 1)
+            if (player_no == 1)
             {
                 OnClick_Player(2);
             }
-            if (pidc == 2)
+            if (player_no == 2)
             {
                 OnClick_Player(3);
             }
@@ -208,9 +208,9 @@ public class SceneState_3D_SelectPlayerView : SceneState_3DBase
         {
             // Casts from the pivot along its forward direction to find the focus point on the
             // Terrain layer within 1000 units; with no hit, the swipe has no effect.
-            var ray = Physics.Raycast(Singleton<CameraPivot>.Instance.transform_pivot.position, Singleton<CameraPivot>.Instance.transform_pivot.forward, out RaycastHit hit, 1000f, LayerMaskExtensions.Create(new string[] { "Terrain" }));
+            var has_hit = Physics.Raycast(Singleton<CameraPivot>.Instance.transform_pivot.position, Singleton<CameraPivot>.Instance.transform_pivot.forward, out RaycastHit hit, 1000f, LayerMaskExtensions.Create(new string[] { "Terrain" }));
             
-            if (ray)
+            if (has_hit)
             {
                 var pos = Singleton<CameraPivot>.Instance.transform_pivot.position;
                 var focusPoint = hit.point;

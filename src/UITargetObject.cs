@@ -45,11 +45,11 @@ public class UITargetObject : MonoBehaviour
             else
             {
                 Vector3 pos = Camera.main.WorldToScreenPoint(target.position);
-                Vector2 WorldObject_ScreenPosition; // Convert the screenpoint to ui rectangle local point
-                if (RectTransformUtility.ScreenPointToLocalPointInRectangle(UIManager.Instance.RectTransform, pos, null, out WorldObject_ScreenPosition))
+                Vector2 local_pos; // Convert the screenpoint to ui rectangle local point
+                if (RectTransformUtility.ScreenPointToLocalPointInRectangle(UIManager.Instance.RectTransform, pos, null, out local_pos))
                 {
                     //now you can set the position of the ui element
-                    rect_transform.anchoredPosition = WorldObject_ScreenPosition;
+                    rect_transform.anchoredPosition = local_pos;
                     _wrapper.SetActive(true);
 
                     // Fades in over distances 70 to 140: at 105 units alpha is 0.5, and from 140
