@@ -192,8 +192,8 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
 
         Material matSkybox;
         {
-            string bundle_name = string.Format("{0}_skybox.mat", ccid);
-            AssetBundleRequest asyncAsset = bundle.LoadAssetAsync<Material>(bundle_name);
+            string asset_name = string.Format("{0}_skybox.mat", ccid);
+            AssetBundleRequest asyncAsset = bundle.LoadAssetAsync<Material>(asset_name);
 
             yield return asyncAsset;
 
@@ -230,11 +230,11 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
 
     IEnumerator LoadAsyncMap2D(AssetBundle bundle, string cc_id, string course_id, string hole_no, Action<Texture2D> callback)
     {
-        string bundleName = string.Format("assets/{0}_map/{1}/{2}.jpg", cc_id, course_id, hole_no);
+        string asset_name = string.Format("assets/{0}_map/{1}/{2}.jpg", cc_id, course_id, hole_no);
 
-        if (bundle == null || !bundle.Contains(bundleName))
+        if (bundle == null || !bundle.Contains(asset_name))
         {
-            Debug.LogError(bundleName + " not exist");
+            Debug.LogError(asset_name + " not exist");
             if (callback != null)
             {
                 callback(null);
@@ -242,7 +242,7 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
         }
         else
         {
-            AssetBundleRequest asyncAsset = bundle.LoadAssetAsync<Texture2D>(bundleName);
+            AssetBundleRequest asyncAsset = bundle.LoadAssetAsync<Texture2D>(asset_name);
             yield return asyncAsset;
 
             if (asyncAsset.asset == null)

@@ -113,17 +113,17 @@ public class FSMSystem <T> {
         this._previousState = null;
     }
 
-    /// <summary>ture라면 현재 State와 ID가 겹쳐도 State를 변환한다.</summary>
-    public void ChangeState (T id, bool isOverrab = true, params object[] parameters)
+    /// <summary>true라면 현재 State와 ID가 겹쳐도 State를 변환한다.</summary>
+    public void ChangeState (T id, bool isOverlap = true, params object[] parameters)
     {
 		if (!_stateList.ContainsKey (id)) {
             Debug.LogError ("FSM ERROR: Impossible to add transition state '" + id +
 			               "'. It was not on the list of stateList");
 			return;
 		}
-		// With isOverrab false, changing to the current id does nothing. With true, the state
+		// With isOverlap false, changing to the current id does nothing. With true, the state
 		// exits and re-enters.
-		if (!isOverrab && _currentState != null) {
+		if (!isOverlap && _currentState != null) {
 			if (_currentState.Id.Equals(id)){
 				return;
 			}

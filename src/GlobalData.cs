@@ -88,10 +88,10 @@ public class DBCNPSShot
     {
     }
 
-    public DBCNPSShot(float lat, float lan)
+    public DBCNPSShot(float lat, float lng)
     {
         shot_lat_end = lat;
-        shot_lan_end = lan;
+        shot_lan_end = lng;
     }
 
     public ShotState GetShotState()
@@ -103,9 +103,7 @@ public class DBCNPSShot
 
     public bool IsPaneltyShot()
     {
-        // Codes 7 and 8 are ShotState.Lost and ShotState.PenaltyStroke. The raw ints must stay in
-        // step with the enum order.
-        return shot_con_end == 8 || shot_con_end == 7;
+        return GetShotState() == ShotState.PenaltyStroke || GetShotState() == ShotState.Lost;
     }
 }
 
@@ -292,8 +290,7 @@ public class GlobalData : Singleton<GlobalData>
 
     internal string[] GetJo_InChannel(string ch_code)
     {
-        var ret = _talreto_channels.Where(x => x.ch_code == ch_code).Select(x => x.jo).ToArray();
-        return ret;
+        return _talreto_channels.Where(x => x.ch_code == ch_code).Select(x => x.jo).ToArray();
     }
 
     internal int GetChannelCount()
@@ -376,11 +373,11 @@ public class GlobalData : Singleton<GlobalData>
         _map_shadow_terrain.Clear();
     }
 
-    internal void AddChannels(DBCNPSChannel[] ret)
+    internal void AddChannels(DBCNPSChannel[] channels)
     {
         // Replaces the whole list with a copy of the array, so channels from an earlier call are
         // dropped. A null array throws.
-        this._talreto_channels = new List<DBCNPSChannel>(ret);
+        this._talreto_channels = new List<DBCNPSChannel>(channels);
     }
 
     internal void HideAllMap()
@@ -430,8 +427,7 @@ public class GlobalData : Singleton<GlobalData>
             // SingleOrDefault throws if the course list holds two entries with the same hole_num.
             // AddPalmHoleData appends without checking, so adding the same course twice makes this
             // throw.
-            var holeData = _palm_hole_data[courseData.id_course_data].Where(x => x.hole_num == hole_no).SingleOrDefault();
-            return holeData;
+            return _palm_hole_data[courseData.id_course_data].Where(x => x.hole_num == hole_no).SingleOrDefault();
         }
 
         return null;
@@ -447,7 +443,7 @@ public class GlobalData : Singleton<GlobalData>
         return !(cnt == 0);
     }
 
-    internal void AddShot(string player_id, string game_id, int round, int hole_no, DBCNPSShot[] ret)
+    internal void AddShot(string player_id, string game_id, int round, int hole_no, DBCNPSShot[] shots)
     {
         // A known player gets the missing game and round keys, so another round's shots are kept.
         if (this._cnps_shots.ContainsKey(player_id))
@@ -466,23 +462,23 @@ public class GlobalData : Singleton<GlobalData>
                 {
                     // A later fetch for the same hole replaces the earlier array rather than
                     // merging it.
-                    this._cnps_shots[player_id][game_id][round][hole_no] = ret;
+                    this._cnps_shots[player_id][game_id][round][hole_no] = shots;
                 }
                 else
                 {
-                    this._cnps_shots[player_id][game_id][round].Add(hole_no, ret);
+                    this._cnps_shots[player_id][game_id][round].Add(hole_no, shots);
                 }
             }
         }
         else
         {
-            var shots = new Dictionary<int, DBCNPSShot[]>();
-            shots.Add(hole_no, ret);
-            var round2 = new Dictionary<int, Dictionary<int, DBCNPSShot[]>>();
-            round2.Add(round, shots);
-            var game = new Dictionary<string, Dictionary<int, Dictionary<int, DBCNPSShot[]>>>();
-            game.Add(game_id, round2);
-            this._cnps_shots.Add(player_id, game);
+            var holes = new Dictionary<int, DBCNPSShot[]>();
+            holes.Add(hole_no, shots);
+            var rounds = new Dictionary<int, Dictionary<int, DBCNPSShot[]>>();
+            rounds.Add(round, holes);
+            var games = new Dictionary<string, Dictionary<int, Dictionary<int, DBCNPSShot[]>>>();
+            games.Add(game_id, rounds);
+            this._cnps_shots.Add(player_id, games);
         }
     }
 
@@ -583,11 +579,11 @@ public class GlobalData : Singleton<GlobalData>
         return ret.ToArray();
     }
 
-    internal Texture Get2DMapTexture(string game_id, int hole_id)
+    internal Texture Get2DMapTexture(string game_id, int hole_no)
     {
-        if (this._palm_map_texture.ContainsKey(game_id) && _palm_map_texture[game_id].ContainsKey(hole_id))
+        if (this._palm_map_texture.ContainsKey(game_id) && _palm_map_texture[game_id].ContainsKey(hole_no))
         {
-            return this._palm_map_texture[game_id][hole_id];
+            return this._palm_map_texture[game_id][hole_no];
         }
 
         return null;
@@ -616,7 +612,7 @@ public class GlobalData : Singleton<GlobalData>
         return new DBCNPSShot[0];
     }
 
-    internal void AddMap(int cc_id, GameObject map, Material mat_skybox)
+    internal void AddMap(int course_id, GameObject map, Material mat_skybox)
     {
         if (map == null)
         {
@@ -625,14 +621,14 @@ public class GlobalData : Singleton<GlobalData>
 
         // The first map registered for a course wins. Later maps and skyboxes for the same id are
         // ignored, so callers must destroy their own duplicates.
-        if (_palm_map.ContainsKey(cc_id))
+        if (_palm_map.ContainsKey(course_id))
         {
             return;
         }
 
-        _palm_map.Add(cc_id, map);
+        _palm_map.Add(course_id, map);
         // A null skybox is still stored, so GetSkybox can return null for a course that has a map.
-        _palm_mat_skybox.Add(cc_id, mat_skybox);
+        _palm_mat_skybox.Add(course_id, mat_skybox);
     }
 
     internal void AddCNPSHole(string game_id, string round, DBCNPSHole data)
@@ -658,8 +654,7 @@ public class GlobalData : Singleton<GlobalData>
     {
         if (_palm_hole_data.ContainsKey(id_course_data))
         {
-            var holeData = _palm_hole_data[id_course_data].Where(x => x.hole_num == hole_no && x.id_course_data == id_course_data).SingleOrDefault();
-            return holeData;
+            return _palm_hole_data[id_course_data].Where(x => x.hole_num == hole_no && x.id_course_data == id_course_data).SingleOrDefault();
         }
 
         return null; ;
@@ -687,7 +682,7 @@ public class GlobalData : Singleton<GlobalData>
         return null;
     }
 
-    internal void AddPalmHoleData(int course_id, DBPalmGolfHoleData[] ret)
+    internal void AddPalmHoleData(int course_id, DBPalmGolfHoleData[] holes)
     {
         if (!_palm_hole_data.ContainsKey(course_id))
         {
@@ -696,7 +691,7 @@ public class GlobalData : Singleton<GlobalData>
 
         // Appends without de-duplication. Adding the same course twice makes later SingleOrDefault
         // lookups throw.
-        _palm_hole_data[course_id].AddRange(ret);
+        _palm_hole_data[course_id].AddRange(holes);
     }
 
     internal DBPalmGolfHoleData[] GetPalmHoleData(int id_course_data)
@@ -886,14 +881,14 @@ public class GlobalData : Singleton<GlobalData>
         return _palm_course_data.ContainsKey(game_id);
     }
 
-    internal void AddPalmCourseData(string game_id, DBPalmGolfCourseData[] ret)
+    internal void AddPalmCourseData(string game_id, DBPalmGolfCourseData[] courses)
     {
         if (_palm_course_data.ContainsKey(game_id))
         {
             return;
         }
 
-        _palm_course_data.Add(game_id, new List<DBPalmGolfCourseData>(ret));
+        _palm_course_data.Add(game_id, new List<DBPalmGolfCourseData>(courses));
     }
 
     internal List<DBPalmGolfCourseData> GetPalmCourseData(string game_id)

@@ -216,10 +216,10 @@ public class SceneState_LoadingData : FSMState<SceneState>
 		}
 	}
 
-	private IEnumerator COLoadingPalmHoleData(DBCNPSChannel request)
+	private IEnumerator COLoadingPalmHoleData(DBCNPSChannel channel)
 	{
 		int result = 0;
-		var course_data = Singleton<GlobalData>.Instance.GetPalmCourseData(request.game_id);
+		var course_data = Singleton<GlobalData>.Instance.GetPalmCourseData(channel.game_id);
 		foreach(var data in course_data)
 		{
 			var palm_holes = Singleton<GlobalData>.Instance.GetPalmHoleData(data.id_course_data);
@@ -241,16 +241,16 @@ public class SceneState_LoadingData : FSMState<SceneState>
 		yield return new WaitUntil(() => Singleton<WebController>.Instance.IsAllTaskDone() == true);
 	}
 
-	private IEnumerator COLoadingCNPSPlayers(DBCNPSChannel request)
+	private IEnumerator COLoadingCNPSPlayers(DBCNPSChannel channel)
 	{		
-		List<DBCNPSPlayer> players = Singleton<GlobalData>.Instance.GetCNPSPlayers(request.game_id);
+		List<DBCNPSPlayer> players = Singleton<GlobalData>.Instance.GetCNPSPlayers(channel.game_id);
 		if (players == null || players.Count == 0)
 		{
 			bool is_done = false;
 
 			this._loadingPanel.SetText("플레이어 정보 로딩중");
-			Singleton<WebController>.Instance.GetCNPSPlayerData(request.game_id, (player_data) => {
-				Singleton<GlobalData>.Instance.AddCNPSPlayers(request.game_id, new List<DBCNPSPlayer>(player_data));
+			Singleton<WebController>.Instance.GetCNPSPlayerData(channel.game_id, (player_data) => {
+				Singleton<GlobalData>.Instance.AddCNPSPlayers(channel.game_id, new List<DBCNPSPlayer>(player_data));
 				is_done = true;
             }, () => {
 				is_done = true;
@@ -403,16 +403,16 @@ public class SceneState_LoadingData : FSMState<SceneState>
 			sum_shots.AddRange(shots2);
 			sum_shots.AddRange(shots3);
 
-			int last_no_shot_player1 = shots1.Length > 0 && shots1.Last() != null ? shots1.Last().shot_no : 0;
-			int last_no_shot_player2 = shots2.Length > 0 && shots2.Last() != null ? shots2.Last().shot_no : 0;
-			int last_no_shot_player3 = shots3.Length > 0 && shots3.Last() != null ? shots3.Last().shot_no : 0;
+			int last_shot_no_player1 = shots1.Length > 0 && shots1.Last() != null ? shots1.Last().shot_no : 0;
+			int last_shot_no_player2 = shots2.Length > 0 && shots2.Last() != null ? shots2.Last().shot_no : 0;
+			int last_shot_no_player3 = shots3.Length > 0 && shots3.Last() != null ? shots3.Last().shot_no : 0;
 
 			// When all three players' last shot numbers are equal, the group is level. A shared 0
 			// means nobody has played yet, so the scene goes to LoadingResources without picking a
 			// player.
-			if(last_no_shot_player1 == last_no_shot_player2 && last_no_shot_player2 == last_no_shot_player3)
+			if(last_shot_no_player1 == last_shot_no_player2 && last_shot_no_player2 == last_shot_no_player3)
 			{
-				if(last_no_shot_player1 == 0)
+				if(last_shot_no_player1 == 0)
 				{
 					// 조에 배정된 플레이어들의 샷 진행이 없을 경우 gps 정보만 hole1 -> hole18순으로 요청
 					pFsm.ChangeState(SceneState.LoadingResources);

@@ -18,14 +18,14 @@ namespace ObserverSystem
  
         /// <summary>
         /// One slot per broadcast in progress; _type None marks it free, _listenerIndex is the
-        /// position of the listener now being called and _iistenerMax the count of valid entries in
+        /// position of the listener now being called and _listenerCount the count of valid entries in
         /// _listeners.
         /// </summary>
         class BroadcastingInfo
         {
             public EType _type;
             public int _listenerIndex;
-            public int _iistenerMax;
+            public int _listenerCount;
             public Listener[] _listeners = new Listener[100];
         }
         
@@ -88,19 +88,19 @@ namespace ObserverSystem
                 {
                     // Grows the snapshot array before it is full; the new size, max + 5, always
                     // keeps room past the last entry.
-                    if ( (_broadcastingInfos[i]._iistenerMax+1) >= _broadcastingInfos[i]._listeners.Length )
+                    if ( (_broadcastingInfos[i]._listenerCount+1) >= _broadcastingInfos[i]._listeners.Length )
                     {
                         List<Listener> list = new List<Listener>( _broadcastingInfos[i]._listeners );
                   
-                        _broadcastingInfos[i]._listeners = new Listener[ _broadcastingInfos[i]._iistenerMax + 5 ];
+                        _broadcastingInfos[i]._listeners = new Listener[ _broadcastingInfos[i]._listenerCount + 5 ];
                         for ( int j=0; j<list.Count; j++ )
                         {
                             _broadcastingInfos[i]._listeners[j] = list[j];
                         }
                     }
 
-                    _broadcastingInfos[i]._listeners[_broadcastingInfos[i]._iistenerMax] = listener;
-                    _broadcastingInfos[i]._iistenerMax++;
+                    _broadcastingInfos[i]._listeners[_broadcastingInfos[i]._listenerCount] = listener;
+                    _broadcastingInfos[i]._listenerCount++;
                 }
             }
         }
@@ -144,15 +144,13 @@ namespace ObserverSystem
             {
                 if ( type == _broadcastingInfos[i]._type )
                 {
-                    for ( int j=0; j< _broadcastingInfos[i]._iistenerMax; j++ )
+                    for ( int j=0; j< _broadcastingInfos[i]._listenerCount; j++ )
                     {
-                        // Compares as object so that a reference match is used even where a type
-                        // overrides ==.
-                        if ( (object)_broadcastingInfos[i]._listeners[j] == (object)listener )
+                        if ( _broadcastingInfos[i]._listeners[j] == listener )
                         {
-                            _broadcastingInfos[i]._iistenerMax--;
+                            _broadcastingInfos[i]._listenerCount--;
                             
-                            for ( int k = j; k < _broadcastingInfos[i]._iistenerMax; k++ )
+                            for ( int k = j; k < _broadcastingInfos[i]._listenerCount; k++ )
                             {
                                 _broadcastingInfos[i]._listeners[k] = _broadcastingInfos[i]._listeners[ k+1 ];
                             }
@@ -209,16 +207,16 @@ namespace ObserverSystem
             }
             
             _broadcastingInfos[ nBroadcastingInfoIndex ]._type           = msg._type;
-            _broadcastingInfos[ nBroadcastingInfoIndex ]._iistenerMax    = listeners.Count;
+            _broadcastingInfos[ nBroadcastingInfoIndex ]._listenerCount    = listeners.Count;
             
             // Snapshot capacity is doubled to the needed count, e.g. 150 listeners give a 300
             // array, to leave room for registrations during the broadcast.
-            if ( _broadcastingInfos[ nBroadcastingInfoIndex ]._listeners.Length < _broadcastingInfos[nBroadcastingInfoIndex]._iistenerMax ) 
+            if ( _broadcastingInfos[ nBroadcastingInfoIndex ]._listeners.Length < _broadcastingInfos[nBroadcastingInfoIndex]._listenerCount ) 
             {
-                _broadcastingInfos[ nBroadcastingInfoIndex ]._listeners = new Listener[_broadcastingInfos[nBroadcastingInfoIndex]._iistenerMax*2];
+                _broadcastingInfos[ nBroadcastingInfoIndex ]._listeners = new Listener[_broadcastingInfos[nBroadcastingInfoIndex]._listenerCount*2];
             }
             
-            for ( int i=0; i<_broadcastingInfos[ nBroadcastingInfoIndex ]._iistenerMax; i++ )
+            for ( int i=0; i<_broadcastingInfos[ nBroadcastingInfoIndex ]._listenerCount; i++ )
             {
                 _broadcastingInfos[ nBroadcastingInfoIndex ]._listeners[i] = listeners[i];
             }
@@ -227,7 +225,7 @@ namespace ObserverSystem
             _broadcastingInfos[nBroadcastingInfoIndex]._listenerIndex = 0;
             // The index lives in the slot, not a local, because RegListner and RemoveListner
             // adjust it while OnEvent runs.
-            while ( _broadcastingInfos[nBroadcastingInfoIndex]._listenerIndex < _broadcastingInfos[nBroadcastingInfoIndex]._iistenerMax )
+            while ( _broadcastingInfos[nBroadcastingInfoIndex]._listenerIndex < _broadcastingInfos[nBroadcastingInfoIndex]._listenerCount )
             {
                 // Null entries are skipped; after a removal shifts the array down, the old last
                 // entry is left in place past the count.
