@@ -481,11 +481,6 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         float iw = _rawimage.mainTexture.width;
         float ih = _rawimage.mainTexture.height;
 
-        int curr_hole_no = GlobalData.Instance._current_hole_no;
-        // Holes 10 to 18 map back to 1 to 9 here. The value is not used further in this method.
-        if (curr_hole_no > 9)
-            curr_hole_no -= 9;
-
         _palm_hole_data = GlobalData.Instance.GetCurrentPalmHoleData();
         _talreto_hole_data = GlobalData.Instance.GetCurrentCNPSHoles();
 
@@ -553,10 +548,10 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             if(line.raw0.GetShotState() == DBCNPSShot.ShotState.PenaltyStroke || line.raw1.GetShotState() != DBCNPSShot.ShotState.PenaltyStroke)
             {
 
-                var goo = Instantiate<GameObject>(_linePrefab, _rawimage.transform);
-                goo.SetActive(true);
-                goo.transform.SetAsLastSibling();
-                _listDefaultShotLine.Add(goo);
+                var curveLine = Instantiate<GameObject>(_linePrefab, _rawimage.transform);
+                curveLine.SetActive(true);
+                curveLine.transform.SetAsLastSibling();
+                _listDefaultShotLine.Add(curveLine);
 
                 //// 벡터 스플라인
                 List<Vector2> coors = new List<Vector2>();
@@ -591,7 +586,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                 coors.Add(line.pos[line.pos.Length - 1]);
                 VectorLine.Destroy(ref vector_line);
 
-                var lineRenderer2 = goo.GetComponent<UILineRenderer>();
+                var lineRenderer2 = curveLine.GetComponent<UILineRenderer>();
                 lineRenderer2.BezierSegmentsPerCurve = 0;
                 lineRenderer2.BezierMode = UILineRenderer.BezierType.None;
                 lineRenderer2.Points = coors.ToArray();
@@ -619,17 +614,17 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
         foreach (var line in lines)
         {
-            line.gameObject.SetActive(true);
+            line.SetActive(true);
             var lineRenderer = line.GetComponent<UILineRenderer>();
 
             // The first time a line is seen, its full point list is cached. The animations then
             // replace Points with partial prefixes, so this cache is the only source for restoring
             // or replaying the full line.
-            if (!_dicPoints.ContainsKey(line.gameObject))
+            if (!_dicPoints.ContainsKey(line))
             {
-                _dicPoints.Add(line.gameObject, new List<Vector2>(lineRenderer.Points));
+                _dicPoints.Add(line, new List<Vector2>(lineRenderer.Points));
             }
-            var pointList = _dicPoints[line.gameObject];
+            var pointList = _dicPoints[line];
 
             lineRenderer.Points = pointList.ToArray();
         }
@@ -728,7 +723,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
 
         foreach (var line in lines)
         {
-            line.gameObject.SetActive(false);
+            line.SetActive(false);
         }
 
         // A shot_id of 1 or more animates only segment shot_id - 1. A negative id animates every
@@ -744,13 +739,13 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         for (int mi = shot_first; mi < shot_last; mi++)
         {
             var line = lines[mi];
-            line.gameObject.SetActive(true);
+            line.SetActive(true);
             var lineRenderer = line.GetComponent<UILineRenderer>();
-            if (!_dicPoints.ContainsKey(line.gameObject))
+            if (!_dicPoints.ContainsKey(line))
             {
-                _dicPoints.Add(line.gameObject, new List<Vector2>(lineRenderer.Points));
+                _dicPoints.Add(line, new List<Vector2>(lineRenderer.Points));
             }
-            var pointList = _dicPoints[line.gameObject];
+            var pointList = _dicPoints[line];
 
             // Each line takes LineAnimitionTimePerLine in total whatever its point count. For
             // example, 1.0 s over 130 points gives about 7.7 ms per step, though WaitForSeconds
@@ -808,7 +803,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         // 기존 라인 숨기기
         foreach (var line in lines)
         {
-            line.gameObject.SetActive(false);
+            line.SetActive(false);
         }
         if (balls != null)
         {
@@ -840,13 +835,13 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             {
                 _textLastShot.text = (mi + 1).ToString();
             }
-            line.gameObject.SetActive(true);
+            line.SetActive(true);
             var lineRenderer = line.GetComponent<UILineRenderer>();
-            if (!_dicPoints.ContainsKey(line.gameObject))
+            if (!_dicPoints.ContainsKey(line))
             {
-                _dicPoints.Add(line.gameObject, new List<Vector2>(lineRenderer.Points));
+                _dicPoints.Add(line, new List<Vector2>(lineRenderer.Points));
             }
-            var pointList = _dicPoints[line.gameObject];
+            var pointList = _dicPoints[line];
 
             // 공 이동
             if (pointList.Count > 0)
@@ -959,7 +954,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         {
             foreach (var line in lines)
             {
-                line.gameObject.SetActive(false);
+                line.SetActive(false);
             }
         }
         _current_drawing_lines.Clear();
@@ -974,7 +969,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         {
             foreach (var line in lines)
             {
-                line.gameObject.SetActive(false);
+                line.SetActive(false);
             }
         }
         _current_drawing_lines.Clear();
@@ -1008,10 +1003,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         float iw = _rawimage.mainTexture.width;
         float ih = _rawimage.mainTexture.height;
 
-        int curr_hole_no = Convert.ToInt32(GlobalData.Instance._current_hole_no);
         DBPalmGolfCourseData curr_palm_course = GlobalData.Instance.GetCurrentPalmCourseData();
-        if (curr_hole_no > 9)
-            curr_hole_no -= 9;
 
         var standard = _palm_hole_data.GetStandardTM();
 
@@ -1104,16 +1096,16 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                     lineRenderer1.color = line.IsPaneltyShot() ? GlobalColors.LINE_WRONGSHOT : GlobalColors.LINE_SHADOW;
 
                     // 가이드 직선 라인
-                    var btnLine2 = Instantiate<GameObject>(_linePrefab, _rawimage.transform);
-                    btnLine2.name = player_id + "_guide";
-                    btnLine2.transform.SetAsLastSibling();
+                    var guideLine = Instantiate<GameObject>(_linePrefab, _rawimage.transform);
+                    guideLine.name = player_id + "_guide";
+                    guideLine.transform.SetAsLastSibling();
                     if (!_mapPlayerDirectLines.ContainsKey(player_id))
                     {
                         _mapPlayerDirectLines.Add(player_id, new List<GameObject>());
                     }
-                    _mapPlayerDirectLines[player_id].Add(btnLine2);
+                    _mapPlayerDirectLines[player_id].Add(guideLine);
 
-                    var lineRenderer2 = btnLine2.GetComponent<UILineRenderer>();
+                    var lineRenderer2 = guideLine.GetComponent<UILineRenderer>();
                     lineRenderer2.Points = new Vector2[] { line.pos[0], line.pos[1] };
                     lineRenderer2.LineThickness = 2;
                     lineRenderer2.color = line.IsPaneltyShot() ? GlobalColors.LINE_WRONGSHOT : main_color;
@@ -1291,23 +1283,14 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
     /// </summary>
     private void CheckImageBoundary()
     {
-        // Only the marker rescale has an effect in this method. The computed limit, scale and
-        // position are not used.
-        float maxsqr = Mathf.Sqrt(3276100f);
-
-        float s = _view_wrapper.localScale.x;
-
-        var rtr = _view_wrapper.RectTransform();
-        Vector2 p = rtr.anchoredPosition;
-
-        UpdateMakerScale(s);
+        UpdateMakerScale(_view_wrapper.localScale.x);
     }
 
     private void UpdateMakerScale(float scale_ratio)
     {
         // Lines and balls thin as the view zooms in so they keep a similar on-screen size. At a
         // ratio of 2, thickness is 2.5 and ball size is 8, clamped to 1–5 and 4–16.
-        float line_thin = Mathf.Clamp(5f / scale_ratio, 1, 5);
+        float line_thickness = Mathf.Clamp(5f / scale_ratio, 1, 5);
         float ball_size = Mathf.Clamp(16f / scale_ratio, 4, 16);
 
         foreach (var item in _mapPlayerDirectLines)
@@ -1315,7 +1298,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             foreach (var line in item.Value)
             {
                 var lineRender = line.GetComponent<UILineRenderer>();
-                lineRender.LineThickness = line_thin;
+                lineRender.LineThickness = line_thickness;
             }
         }
         foreach (var item in _mapPlayerShadowLines)
@@ -1323,7 +1306,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             foreach (var line in item.Value)
             {
                 var lineRender = line.GetComponent<UILineRenderer>();
-                lineRender.LineThickness = line_thin;
+                lineRender.LineThickness = line_thickness;
             }
         }
         foreach (var item in _mapPlayerShotCurveLines)
@@ -1331,7 +1314,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
             foreach (var line in item.Value)
             {
                 var lineRender = line.GetComponent<UILineRenderer>();
-                lineRender.LineThickness = line_thin;
+                lineRender.LineThickness = line_thickness;
             }
         }
         foreach (var item in _mapPlayerShotBalls)
@@ -1551,7 +1534,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                 item.GetComponentInChildren<Image>().color = GlobalColors.BTN_HOLE;
                 item.transform.GetChild(1).GetComponent<Text>().color = GlobalColors.BTN_HOLE_TEXT_INVALID;
             }
-            _objHoleNo[Convert.ToInt32(GlobalData.Instance._current_hole_no) - 1].GetComponent<Image>().color = GlobalColors.BTN_SELECTED;
+            _objHoleNo[GlobalData.Instance._current_hole_no - 1].GetComponent<Image>().color = GlobalColors.BTN_SELECTED;
 
             // 홀에서 비활성화 버튼 체크
             foreach (var item in _objHoleNo) // 기본값
@@ -1574,8 +1557,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                 var shots = new List<DBCNPSShot>();
                 foreach (var id in ids)
                 {
-                    var shot_temp = GlobalData.Instance.GetPlayerAllShots(id);
-                    shots.AddRange(shot_temp);
+                    shots.AddRange(GlobalData.Instance.GetPlayerAllShots(id));
                 }
                 // With no shots yet no hole is enabled. Negative hole numbers count as hole 1.
                 if (shots.Count > 0)
@@ -1627,7 +1609,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                 item.SetActive(false);
             }
 
-            _objRound[Convert.ToInt32(GlobalData.Instance._current_round_no) - 1].GetComponent<Image>().color = GlobalColors.BTN_SELECTED;
+            _objRound[GlobalData.Instance._current_round_no - 1].GetComponent<Image>().color = GlobalColors.BTN_SELECTED;
             // The round count may exceed the _objRound buttons. The out-of-range exception is
             // swallowed, so only the available buttons are shown.
             try
