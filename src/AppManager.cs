@@ -72,27 +72,27 @@ public class AppManager : Singleton<AppManager>
 
             if (!data.IsValid_ChannelID())
             {
-                AppClose((int)ErrorCode.IntentError_NoChannel);
+                AppClose(ErrorCode.IntentError_NoChannel);
             }
             else if (!data.IsValid_GameID())
             {
-                AppClose((int)ErrorCode.IntentError_NoGameID);
+                AppClose(ErrorCode.IntentError_NoGameID);
             }
             else if (!data.IsValid_GraphicType())
             {
-                AppClose((int)ErrorCode.IntentError_NoGraphicsType);
+                AppClose(ErrorCode.IntentError_NoGraphicsType);
             }
             else if (!data.IsValid_ReplayType())
             {
-                AppClose((int)ErrorCode.IntentError_NoReplayID);
+                AppClose(ErrorCode.IntentError_NoReplayID);
             }
             else if (!data.IsValid_Round())
             {
-                AppClose((int)ErrorCode.IntentError_NoRoundID);
+                AppClose(ErrorCode.IntentError_NoRoundID);
             }
             else
             {
-                AppClose((int)ErrorCode.ParentDataIsInvalid);
+                AppClose(ErrorCode.ParentDataIsInvalid);
             }
         }
         Singleton<UIManager>.Instance.InsertDebugMessage("collecting finished.");

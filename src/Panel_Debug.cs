@@ -50,7 +50,7 @@ public class Panel_Debug : MonoBehaviour
     {
         // Each message is a copy of the template text, which Awake leaves blank, parented under
         // the scroll content.
-        GameObject t = GameObject.Instantiate(_text_message.gameObject) as GameObject;
+        GameObject t = GameObject.Instantiate(_text_message.gameObject);
         t.transform.SetParent(_scrollrect.content);
         t.transform.localScale = Vector3.one;
 
@@ -125,7 +125,7 @@ public class Panel_Debug : MonoBehaviour
 
     public void OnClick_Button3()
     {
-        // Closes the app with code 100; the home button in Panel_HUD uses 1.
+        // Closes the app with code 100; the home button in Panel_HUD uses ErrorCode.UserExit (1).
         AppManager.Instance.AppClose(100);
     }
 

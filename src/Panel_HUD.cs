@@ -11,8 +11,7 @@ public class Panel_HUD : MonoBehaviour
     //---------------------------------------------------------
     public void OnClick_Home()
     {
-        // Closes the app with code 1.
-        AppManager.Instance.AppClose(1);
+        AppManager.Instance.AppClose(ErrorCode.UserExit);
     }
 
     public void OnClick_TestMap1()

@@ -284,7 +284,7 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
             var request_intent = Singleton<GlobalData>.Instance._intent_data;
             bool exist_last_shot = false;
             string last_shot_player_id = string.Empty;
-            int last_shot_home_cur = 0, last_shot_shot_no = 0;
+            int last_shot_hole_cur = 0, last_shot_shot_no = 0;
             var channel = Singleton<GlobalData>.Instance._cnps_selected_channel;
 
             for (int h = 1; h <= 18; h++)
@@ -293,9 +293,9 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
                 {
                     var shots = Singleton<GlobalData>.Instance.GetShots(channel.player_id1, channel.game_id, channel.round, hole_no);
                     var old_shot_count = shots.Length;
-                    // A hole whose last stored shot has shot_con_end 10 is not requested again; a
+                    // A hole whose last stored shot is HoleIn is not requested again; a
                     // hole with no shots is always requested.
-                    if (shots.Length == 0 || shots.Length > 0 && shots.Last().shot_con_end != 10)
+                    if (shots.Length == 0 || shots.Length > 0 && shots.Last().GetShotState() != DBCNPSShot.ShotState.HoleIn)
                     {
                         Singleton<WebController>.Instance.GetCNPSShotData(
                             channel.game_id, channel.player_id1, channel.round, hole_no, delegate(DBCNPSShot[] ret)
@@ -317,7 +317,7 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
                                         // any order; the last one to run decides the reported last
                                         // shot.
                                         last_shot_player_id = target.player_id;
-                                        last_shot_home_cur = target.hole_cur;
+                                        last_shot_hole_cur = target.hole_cur;
                                         last_shot_shot_no = target.shot_no;
                                         
                                         Singleton<GlobalData>.Instance._last_shot = target;
@@ -331,7 +331,7 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
                 {
                     var shots = Singleton<GlobalData>.Instance.GetShots(channel.player_id2, channel.game_id, channel.round, hole_no);
                     var old_shot_count = shots.Length;
-                    if (shots.Length == 0 || shots.Length > 0 && shots.Last().shot_con_end != 10)
+                    if (shots.Length == 0 || shots.Length > 0 && shots.Last().GetShotState() != DBCNPSShot.ShotState.HoleIn)
                     {
                         Singleton<WebController>.Instance.GetCNPSShotData(
                             channel.game_id, channel.player_id2, channel.round, hole_no, delegate(DBCNPSShot[] ret)
@@ -347,7 +347,7 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
                                         Singleton<GlobalData>.Instance.AddShot(channel.player_id2, channel.game_id, channel.round, hole_no, ret);
 
                                         last_shot_player_id = target.player_id;
-                                        last_shot_home_cur = target.hole_cur;
+                                        last_shot_hole_cur = target.hole_cur;
                                         last_shot_shot_no = target.shot_no;
                                         
                                         Singleton<GlobalData>.Instance._last_shot = target;
@@ -362,7 +362,7 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
                 {
                     var shots = Singleton<GlobalData>.Instance.GetShots(channel.player_id3, channel.game_id, channel.round, hole_no);
                     var old_shot_count = shots.Length;
-                    if (shots.Length == 0 || shots.Length > 0 && shots.Last().shot_con_end != 10)
+                    if (shots.Length == 0 || shots.Length > 0 && shots.Last().GetShotState() != DBCNPSShot.ShotState.HoleIn)
                     {
                         Singleton<WebController>.Instance.GetCNPSShotData(
                             channel.game_id, channel.player_id3, channel.round, hole_no, delegate(DBCNPSShot[] ret)
@@ -378,7 +378,7 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
                                         Singleton<GlobalData>.Instance.AddShot(channel.player_id3, channel.game_id, channel.round, hole_no, ret);
 
                                         last_shot_player_id = target.player_id;
-                                        last_shot_home_cur = target.hole_cur;
+                                        last_shot_hole_cur = target.hole_cur;
                                         last_shot_shot_no = target.shot_no;
                                         
                                         Singleton<GlobalData>.Instance._last_shot = target;
@@ -493,11 +493,7 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
 
             // Waits for every shot request and the channel step before deciding, so the flags read
             // below are final for this pass.
-            yield return new WaitUntil(() =>
-            {
-                bool value = true;
-                return Singleton<WebController>.Instance.IsAllTaskDone() && channel_update == value;
-            });
+            yield return new WaitUntil(() => Singleton<WebController>.Instance.IsAllTaskDone() && channel_update);
         
             // 코스 변경
             if (changed_jo || changed_round)
@@ -527,7 +523,7 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
                 if (Singleton<GlobalData>.Instance._last_shot.hole_cur == channel.hole && delta_time > 60f)
                 {
                     Singleton<GlobalData>.Instance._current_player_id = last_shot_player_id;
-                    Singleton<GlobalData>.Instance._current_hole_no = last_shot_home_cur;
+                    Singleton<GlobalData>.Instance._current_hole_no = last_shot_hole_cur;
                     Singleton<GlobalData>.Instance._current_shot_no = last_shot_shot_no;
             
                     if (Singleton<GlobalData>.Instance._intent_data.Is3D())
