@@ -24,9 +24,9 @@ public class AssetBundleMapManager : Singleton<AssetBundleMapManager>
     {
         if (!_loaded_base)
         {
-            foreach (Uri urls in BaseURIs)
+            foreach (Uri uri in BaseURIs)
             {
-                yield return DownloadAssetBundle(urls, ProcessAssetBundle);
+                yield return DownloadAssetBundle(uri, ProcessAssetBundle);
             }
             _loaded_base = true;
         }

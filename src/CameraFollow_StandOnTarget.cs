@@ -55,8 +55,7 @@ public class CameraFollow_StandOnTarget : CameraFollowBase {
     protected override void Init()
     {
         cam_pivot.position = this.to.position + this.offset;
-        Quaternion rotation = Quaternion.LookRotation( (ball.position - cam_pivot.position) );
-        cam_pivot.rotation = rotation;
+        cam_pivot.rotation = Quaternion.LookRotation( (ball.position - cam_pivot.position) );
 
         cam.localPosition = Vector3.zero;
     }

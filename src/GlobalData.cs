@@ -565,9 +565,8 @@ public class GlobalData : Singleton<GlobalData>
             {
                 // Only holes 1-18 are gathered, in hole order. Shots stored under other hole
                 // numbers are ignored.
-                for (int i = 1; i <= 18; i++)
+                for (int hole_no = 1; hole_no <= 18; hole_no++)
                 {
-                    var hole_no = i;
                     if (this._cnps_shots[player_id][game_id][round].ContainsKey(hole_no))
                     {
                         ret.AddRange(this._cnps_shots[player_id][game_id][round][hole_no]);
@@ -929,9 +928,8 @@ public class GlobalData : Singleton<GlobalData>
         return 0;
     }
 
-    internal int GetShotCount()
+    internal int GetShotPlayerCount()
     {
-        // Counts players that have shots, not shots.
         return _cnps_shots.Count;
     }
 

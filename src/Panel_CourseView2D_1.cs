@@ -284,7 +284,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
     private void OnFingerUp(LeanFinger obj)
     {
         CheckImageBoundary();
-        UpdateMakerPosition();
+        UpdateMarkerPosition();
     }
 
     /// <summary>
@@ -305,7 +305,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         if (LeanGesture.GetPinchScale() != 1f || LeanGesture.GetScreenDelta() != Vector2.zero)
         {
             CheckImageBoundary();
-            UpdateMakerPosition();
+            UpdateMarkerPosition();
         }
     }
 
@@ -1247,7 +1247,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
         if (ratio == 1)
         {
             _view_wrapper.ResetTransform();
-            UpdateMakerScale(1);
+            UpdateMarkerScale(1);
         }
         else
         {
@@ -1257,9 +1257,9 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
                 _view_wrapper.position -= center.position - _map_parent.position;
                 _view_wrapper.localPosition += Vector3.down * 150f;
             }
-            UpdateMakerScale(ratio);
+            UpdateMarkerScale(ratio);
         }
-        UpdateMakerPosition();
+        UpdateMarkerPosition();
         // Zooming drops any pending finish callback, so an animation that completes afterwards
         // does not switch the step wrappers back.
         _finishPlayingAnimations = null;
@@ -1268,7 +1268,7 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
     /// <summary>
     /// 이미지 확대에 맞춰서 마커도 이동
     /// </summary>
-    private void UpdateMakerPosition()
+    private void UpdateMarkerPosition()
     {
         _tee_img.position = _tee.position;
         _ball_img.position = _ball.position;
@@ -1283,10 +1283,10 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
     /// </summary>
     private void CheckImageBoundary()
     {
-        UpdateMakerScale(_view_wrapper.localScale.x);
+        UpdateMarkerScale(_view_wrapper.localScale.x);
     }
 
-    private void UpdateMakerScale(float scale_ratio)
+    private void UpdateMarkerScale(float scale_ratio)
     {
         // Lines and balls thin as the view zooms in so they keep a similar on-screen size. At a
         // ratio of 2, thickness is 2.5 and ball size is 8, clamped to 1–5 and 4–16.
@@ -1330,8 +1330,8 @@ public class Panel_CourseView2D_1 : MonoBehaviour, ObserverSystem.Listener
     public void OnClick_ResetZoom()
     {
         _view_wrapper.ResetTransform();
-        UpdateMakerPosition();
-        UpdateMakerScale(1);
+        UpdateMarkerPosition();
+        UpdateMarkerScale(1);
     }
 
     public void OnToggle_FlagZoomInOut()

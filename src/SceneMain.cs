@@ -58,24 +58,24 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
 
         // Seconds without reachability, summed from frame deltas; any reachable frame resets it to
         // zero.
-        float _disconnect_time = 0f;
+        float disconnect_time = 0f;
         while (true)
         {
             if (Application.internetReachability == NetworkReachability.NotReachable)
             {
-                _disconnect_time += Time.deltaTime;
+                disconnect_time += Time.deltaTime;
             }
             else
             {
-                _disconnect_time = 0f;
+                disconnect_time = 0f;
             }
 
             // After more than 10 seconds offline the app is closed; the timer is reset so the
             // close is not repeated every frame while it takes effect.
-            if (_disconnect_time > 10f)
+            if (disconnect_time > 10f)
             {
                 Singleton<AppManager>.Instance.AppClose(ErrorCode.NotReachable);
-                _disconnect_time = 0f;
+                disconnect_time = 0f;
             }
             
             // Polls once per frame for the whole life of the scene; this coroutine never ends.
@@ -395,10 +395,10 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
             bool channel_update = false;
             bool changed_jo = false, changed_hole = false, changed_round = false;
 
-            float delta_time = Time.realtimeSinceStartup - Singleton<GlobalData>.Instance._last_interaction;
+            float idle_time = Time.realtimeSinceStartup - Singleton<GlobalData>.Instance._last_interaction;
             // Channel data is only requested once no tap has come for over 60 seconds, so a user
             // browsing is not pulled away by a group change.
-            if (delta_time > 60f) // interaction 1분 주기
+            if (idle_time > 60f) // interaction 1분 주기
             {
                 Singleton<WebController>.Instance.GetCNPSChannelData(
                     channel.game_id, channel.round, delegate(DBCNPSChannel[] ret)
@@ -520,7 +520,7 @@ public class SceneMain : MonoBehaviour, ObserverSystem.Listener
                 ObserverSystem.Handler.Broadcast(new ObserverSystem.Msg.OnCommandMessage("update_buttons"));
                 
                 // 현재 홀과 마지막 샷의 홀이 같고 마지막 Interaction이 1분 이상일 때
-                if (Singleton<GlobalData>.Instance._last_shot.hole_cur == channel.hole && delta_time > 60f)
+                if (Singleton<GlobalData>.Instance._last_shot.hole_cur == channel.hole && idle_time > 60f)
                 {
                     Singleton<GlobalData>.Instance._current_player_id = last_shot_player_id;
                     Singleton<GlobalData>.Instance._current_hole_no = last_shot_hole_cur;

@@ -214,20 +214,20 @@ public class SceneState_3D_SelectPlayerView : SceneState_3DBase
             {
                 var pos = Singleton<CameraPivot>.Instance.transform_pivot.position;
                 var focusPoint = hit.point;
-                Vector3 originalPosFromFocusPoint = (focusPoint - pos);
+                Vector3 pivotToFocus = (focusPoint - pos);
 
                 // Degrees per frame, scaled by frame time and clamped to ±5 so a fast swipe cannot
                 // spin the view.
-                float speed = Mathf.Clamp(worldDelta.x * Sensitivity * Time.deltaTime, -5.0f, 5.0f);
-                if (speed != 0)
+                float angle = Mathf.Clamp(worldDelta.x * Sensitivity * Time.deltaTime, -5.0f, 5.0f);
+                if (angle != 0)
                 {
                     Singleton<CameraPivot>.Instance.ResetAll();
 
-                    Quaternion rot = Quaternion.AngleAxis(speed, Vector3.up);
-                    Vector3 position = rot * originalPosFromFocusPoint.normalized;
+                    Quaternion rot = Quaternion.AngleAxis(angle, Vector3.up);
+                    Vector3 direction = rot * pivotToFocus.normalized;
                     // Rotates the pivot about the vertical axis through the focus point while
                     // keeping its distance, then faces the point again.
-                    Singleton<CameraPivot>.Instance.transform_pivot.position = hit.point - position * originalPosFromFocusPoint.magnitude;
+                    Singleton<CameraPivot>.Instance.transform_pivot.position = hit.point - direction * pivotToFocus.magnitude;
                     Singleton<CameraPivot>.Instance.transform_pivot.LookAt(hit.point);
                 }
             }

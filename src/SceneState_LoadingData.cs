@@ -25,8 +25,8 @@ public class SceneState_LoadingData : FSMState<SceneState>
 		// 배경화면 표출 여부 결정
         if (Singleton<GlobalData>.Instance._intent_data.graphic_type == GraphicType.NONE)
         {
-			var map_prefab = Singleton<GlobalData>.Instance.GetCurrent3DMap();
-			if (map_prefab != null && map_prefab.activeInHierarchy)
+			var map = Singleton<GlobalData>.Instance.GetCurrent3DMap();
+			if (map != null && map.activeInHierarchy)
             {
 				_loadingPanel.ShowBackground(false);
             }
@@ -264,11 +264,9 @@ public class SceneState_LoadingData : FSMState<SceneState>
 
 	private IEnumerator COLoadingCNPSShots(DBCNPSChannel channel)
 	{
-		int hole_min = Singleton<GlobalData>.Instance._current_hole_no;
-		int hole_max = Singleton<GlobalData>.Instance._current_hole_no;
 		// Shots are always loaded for all 18 holes, whatever the current hole is.
-		hole_min = 1;
-		hole_max = 18;
+		int hole_min = 1;
+		int hole_max = 18;
 
 		for (int i = hole_min; i <= hole_max; i++)
 		{
@@ -536,7 +534,7 @@ public class SceneState_LoadingData : FSMState<SceneState>
 
 			// Replay needs at least one stored shot. Live viewing has already handled the no-shot
 			// case above.
-			if(Singleton<GlobalData>.Instance.GetShotCount() == 0)
+			if(Singleton<GlobalData>.Instance.GetShotPlayerCount() == 0)
             {
 				pFsm.ChangeState(SceneState.Init);
 				Singleton<AppManager>.Instance.AppClose(ErrorCode.CNPS_NoShotData);

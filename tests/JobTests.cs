@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>One test a job (DESIGN.md J1..J19), each played through the scene as its user plays it.</summary>
+/// <summary>One test a job, each played through the scene as its user plays it.</summary>
 public class JobTests
 {
     const string V2 = "Panel_CourseView2D_1", V3 = "Panel_CourseView3D_2", Box = "Panel_MessageBox/Wrapper/";

@@ -112,10 +112,10 @@ namespace Lean.Touch
             // Shifts the object's screen position by the drag delta and converts it back to a
             // world point on the parent's plane; the position is left unchanged if that conversion
             // fails.
-            Vector2 screen_center = RectTransformUtility.WorldToScreenPoint(Camera, transform.position);
-            screen_center += screenDelta;
+            Vector2 screenPoint = RectTransformUtility.WorldToScreenPoint(Camera, transform.position);
+            screenPoint += screenDelta;
             Vector3 worldPosition;
-            if (RectTransformUtility.ScreenPointToWorldPointInRectangle(transform.parent as RectTransform, screen_center, Camera, out worldPosition))
+            if (RectTransformUtility.ScreenPointToWorldPointInRectangle(transform.parent as RectTransform, screenPoint, Camera, out worldPosition))
             {
                 transform.position = worldPosition;
             }
